@@ -1,0 +1,277 @@
+using DiamondAccountWeb.Models;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Web;
+using System.Web.Http;
+using System.Web.Http.Cors;
+
+namespace DiamondAccountWeb.Controllers
+{
+    public class AlluchinapayrecController : ApiController
+    {
+        private DiamAccountEntities db = new DiamAccountEntities();
+
+        [HttpPost]
+        [EnableCors(origins: "*", headers: "*", methods: "*")]
+        public IHttpActionResult Getparty(dynamic number)
+        {
+            uchinpartyVM uchinpartyVM = new uchinpartyVM();
+            string uchinaType = number.alluchinapayrec;
+            string transactionType = number.transactiontype;
+            List<string> list = db.partymsts.Select(z => z.party_name).ToList();
+            return Ok(list);
+        }
+
+        [HttpPost]
+        [EnableCors(origins: "*", headers: "*", methods: "*")]
+        public IHttpActionResult Getalluchinalist(dynamic number)
+        {
+            string uchinaType = number.alluchinapayrec;
+            string TrsctionType = number.transactiontype;
+            string partyName = number.partyname;
+
+            if (uchinaType == "guchina" && TrsctionType == "Receive")
+            {
+
+                List<uchina> lll = db.uchinas.Where(z => z.partyname == partyName && z.transactiontype == "Receive" && z.outstanding_amount > 0).ToList();
+                return Ok(lll);
+            }
+            if (uchinaType == "guchina" && TrsctionType == "Payment")
+            {
+
+                List<uchina> lll = db.uchinas.Where(z => z.partyname == partyName && z.transactiontype == "Payment" && z.outstanding_amount > 0).ToList();
+
+                return Ok(lll);
+
+            }
+            if (uchinaType == "vuchina" && TrsctionType == "Payment")
+            {
+
+                var v = db.viauchinas.Where(z => z.vaipartyname == partyName && z.transactiontype == "Payment" && z.outstandingamount > 0).ToList();
+
+                return Ok(v);
+            }
+            if (uchinaType == "vuchina" && TrsctionType == "Receive")
+            {
+
+                var v = db.viauchinas.Where(z => z.vaipartyname == partyName && z.transactiontype == "Receive" && z.outstandingamount > 0).ToList();
+
+                return Ok(v);
+
+
+            }
+            if (uchinaType == "tuchina" && TrsctionType == "Receive")
+            {
+                var v = db.tradinguchinas.Where(z => z.buypartyname == partyName && z.transactiontype == "Receive" && z.outstandingamount > 0).ToList();
+
+
+
+                if (v == null)
+                {
+                    return Ok("data not avalable");
+                }
+
+                return Ok(v);
+
+
+            }
+            if (uchinaType == "tuchina" && TrsctionType == "Payment")
+            {
+                var v = db.tradinguchinas.Where(z => z.buypartyname == partyName && z.transactiontype == "Payment" && z.outstandingamount > 0).ToList();
+
+
+
+
+                return Ok(v);
+
+            }
+            return Ok();
+        }
+
+
+        [HttpPost]
+        [EnableCors(origins: "*", headers: "*", methods: "*")]
+        public IHttpActionResult Getuchinaalltransaction(dynamic number)
+        {
+            int allid = number.all_id;
+            string uchinaType = number.alluchinapayrec;
+            List<alluchinapayrec> as1 = db.alluchinapayrecs.Where(z => z.all_id == allid && z.uchina_type == uchinaType).ToList();
+           
+            return Ok(as1);
+        }
+
+
+        [HttpPost]
+        [EnableCors(origins: "*", headers: "*", methods: "*")]
+        public IHttpActionResult Add(dynamic number)
+        {
+
+            int allId = number.all_id;
+            string uchinaType =number.uchina_type;
+            alluchinapayrec allUrchina = new alluchinapayrec();
+           
+            allUrchina.partyname = number.partyname;
+            allUrchina.tdate    = number.tdate;
+            allUrchina.transactiontype = number.transactiontype;
+            allUrchina.bankname = number.bankname;
+            allUrchina.amount = number.amount;
+            allUrchina.all_id = number.all_id;
+            allUrchina.uchina_type = number.uchina_type;
+
+            db.alluchinapayrecs.Add(allUrchina);
+
+           //for up-date in uchina table
+            if (number.uchina_type == "guchina")
+            {
+                uchina g = db.uchinas.Where(z => z.u_id == allId).FirstOrDefault();
+                g.outstanding_amount = number.outstandingamount;
+                db.Entry(g).State = System.Data.Entity.EntityState.Modified;
+                db.SaveChanges();
+                double SumAmountCode = db.alluchinapayrecs.Where(z =>  z.all_id == allId && z.uchina_type== uchinaType).Select(z => z.amount).DefaultIfEmpty(0.00).Sum();
+                var store = db.uchinas.Where(z => z.u_id == allId).FirstOrDefault();
+                store.receive_amount = SumAmountCode;
+                db.Entry(store).State = System.Data.Entity.EntityState.Modified;
+                db.SaveChanges();
+            }
+          
+            
+           
+
+
+            //for up-date in tradinguchina table
+
+            if (number.uchina_type == "tuchina")
+            {
+                tradinguchina t = db.tradinguchinas.Where(z => z.t_id == allId).FirstOrDefault();
+                t.outstandingamount = number.outstandingamount;
+                db.Entry(t).State = System.Data.Entity.EntityState.Modified;
+                db.SaveChanges();
+                double SumAmountCode =  db.alluchinapayrecs.Where(z =>z.all_id == allId && z.uchina_type == uchinaType).Select(z => z.amount).DefaultIfEmpty(0.00).Sum();
+                var store = db.tradinguchinas.Where(z => z.t_id == allId).FirstOrDefault();
+                if (store.transactiontype == "Receive")
+                {
+                    store.payamount = SumAmountCode;
+                    db.Entry(store).State = System.Data.Entity.EntityState.Modified;
+                    db.SaveChanges();
+                }
+                else
+                {
+                    store.recamount = SumAmountCode;
+                    db.Entry(store).State = System.Data.Entity.EntityState.Modified;
+                    db.SaveChanges();
+
+                }
+               
+            }
+
+
+
+
+            //for up-date in viauchina table
+
+            if (number.uchina_type == "vuchina")
+            {
+                viauchina v = db.viauchinas.Where(z => z.v_id == allId).FirstOrDefault();
+                v.outstandingamount = number.outstandingamount;
+                db.Entry(v).State = System.Data.Entity.EntityState.Modified;
+                db.SaveChanges();
+                double SumAmountCode = db.alluchinapayrecs.Where(z =>z.all_id == allId && z.uchina_type== uchinaType).Select(z => z.amount).DefaultIfEmpty(0.00).Sum();
+                var store = db.viauchinas.Where(z => z.v_id == allId).FirstOrDefault();
+                store.recamount = SumAmountCode;
+                db.Entry(store).State = System.Data.Entity.EntityState.Modified;
+                db.SaveChanges();
+            }
+          
+
+            db.SaveChanges();
+            return Ok("Saved");
+        }
+
+
+
+        [HttpPost]
+        [EnableCors(origins: "*", headers: "*", methods: "*")]
+        public IHttpActionResult Delete(dynamic number)
+        {
+            int delete_id = number.delete_data_id;
+
+
+            string uchinaType = number.uchina_type;
+
+            if(uchinaType == "guchina")
+            {
+                uchina u = db.uchinas.Where(z => z.u_id == delete_id).FirstOrDefault();
+                u.receive_amount = 0.0;
+                u.outstanding_amount = u.amount;
+                db.Entry(u).State = System.Data.Entity.EntityState.Modified;
+                db.SaveChanges();
+
+
+                foreach (var file in db.alluchinapayrecs.Where(z => z.all_id == delete_id).ToList())
+                {
+                    db.Entry(file).State = System.Data.Entity.EntityState.Deleted;
+                    db.SaveChanges();
+                }
+
+            }
+
+            if (uchinaType == "vuchina")
+            {
+                viauchina v = db.viauchinas.Where(z => z.v_id == delete_id).FirstOrDefault();
+                v.recamount = 0.0;
+                v.outstandingamount = (double)v.viaamount.Value;
+                db.Entry(v).State = System.Data.Entity.EntityState.Modified;
+                db.SaveChanges();
+
+                foreach (var file in db.alluchinapayrecs.Where(z =>z.all_id == delete_id).ToList())
+                {
+                    db.Entry(file).State = System.Data.Entity.EntityState.Deleted;
+                    db.SaveChanges();
+                }
+
+            }
+
+            if (uchinaType == "tuchina")
+            {
+                tradinguchina t = db.tradinguchinas.Where(z => z.t_id == delete_id).FirstOrDefault();
+                t.recamount = 0;
+                t.outstandingamount = (double)t.sell_differnt_amount;
+                db.Entry(t).State = System.Data.Entity.EntityState.Modified;
+                db.SaveChanges();
+
+                foreach (var file in db.alluchinapayrecs.Where(z => z.all_id == delete_id).ToList())
+                {
+                    db.Entry(file).State = System.Data.Entity.EntityState.Deleted;
+                    db.SaveChanges();
+                }
+
+            }
+
+
+
+
+
+
+            return Ok();
+        }
+
+
+
+
+
+
+
+
+
+
+
+
+
+
+    }
+
+
+
+
+}

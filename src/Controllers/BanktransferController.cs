@@ -1,0 +1,113 @@
+using System;
+using System.Linq;
+using System.Web;
+using System.Web.Http;
+using DiamondAccountWeb.Models;
+using Newtonsoft.Json;
+using System.Web.Http.Cors;
+
+namespace DiamondAccountWeb.Controllers
+{
+    [EnableCorsAttribute("*", "*", "*")]
+    public class BanktransferController : ApiController
+    {
+        DiamAccountEntities db = new DiamAccountEntities();
+
+        [System.Web.Http.HttpPost]
+        [EnableCorsAttribute("*", "*", "*")]
+        public IHttpActionResult GetBankname()
+        {
+
+            try
+            {
+                var ba = db.bankbalances.Select(z => z.bankname).ToList();
+                var ex = db.exrates.ToList();
+                return Json(new { bankBalance = ba, exList = ex });
+            }
+            catch (Exception ex)
+            {
+
+                return BadRequest(ex.Message);
+            }
+
+        }
+
+
+
+
+        [HttpGet]
+        [EnableCorsAttribute("*", "*", "*")]
+        public IHttpActionResult Getlist()
+        {
+
+            try
+            {
+
+                var obj = db.banktransfers.ToList();
+                return Ok(obj);
+            }
+
+            catch (Exception ex)
+            {
+
+                return BadRequest(ex.Message);
+            }
+
+        }
+
+        [System.Web.Http.HttpPost]
+        [EnableCorsAttribute("*", "*", "*")]
+        public IHttpActionResult Add(dynamic number)
+        {
+            try
+            {
+                dynamic i = number;
+                banktransfer se = new banktransfer();
+                se.tdate = i.tdate;
+                se.paybankname = i.paybankname;
+                se.recbankname = i.recbankname;
+                se.payamount = i.payamount;
+                se.recamount = i.recamount;
+                se.remark = i.remark;
+
+                db.banktransfers.Add(se);
+                db.SaveChanges();
+
+                return Ok("Add data Succesfully");
+            }
+
+
+            catch (Exception ex)
+            {
+
+                return BadRequest(ex.Message);
+            }
+        }
+
+
+
+        [System.Web.Http.HttpPost]
+        [EnableCorsAttribute("*", "*", "*")]
+        public IHttpActionResult Delete(dynamic number)
+        {
+
+            dynamic delete_data_id = number.delete_data_id;
+
+            int bankid = delete_data_id;
+            var checking = db.banktransfers.Where(z => z.id == bankid).FirstOrDefault();
+
+            if (checking != null)
+            {
+
+                db.Entry(checking).State = System.Data.Entity.EntityState.Deleted;
+
+                db.SaveChanges();
+                return Ok("Delete Record Succesfully");
+            }
+            else
+            {
+                return Ok("Id not Exits");
+            }
+        }
+    }
+}

@@ -1,0 +1,260 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.Entity;
+using System.Linq;
+using System.Web;
+using System.Web.Http;
+using System.Web.Http.Cors;
+using System.Web.Http.Description;
+using DiamondAccountWeb.Models;
+
+namespace DiamondAccountWeb.Controllers
+{
+    public class PurchaseController : ApiController
+    {
+        private DiamAccountEntities db = new DiamAccountEntities();
+
+        // GET: api/Purchase
+        [HttpGet, EnableCors(origins: "*", headers: "*", methods: "*")]
+        public IHttpActionResult Getdata()
+        {
+            var parties = db.purchases.SqlQuery("select party_name from purchase");
+            return Ok(parties);
+        }
+        [HttpPost, EnableCors(origins: "*", headers: "*", methods: "*")]
+        public IHttpActionResult Getlist()
+        {
+            List<purchase> dresult = db.purchases.Where(z => z.is_delete == false).ToList();
+
+            return Ok(dresult);
+        }
+        [HttpPost, EnableCors(origins: "*", headers: "*", methods: "*")]
+        public IHttpActionResult Getfinallist()
+        {
+            List<purchase> dresult = db.purchases.Where(z => z.is_delete == false && z.Is_stock==false).ToList();
+            return Ok(dresult);
+        }
+        [HttpPost, EnableCors(origins: "*", headers: "*", methods: "*")]
+        public IHttpActionResult Add(dynamic number)
+        {
+            try
+            {
+                var items = number.data;
+
+                foreach (var item in items)
+                {
+                    subpurchase subpurchase_data = new subpurchase()
+                    {
+                        sub_p_id = item.sub_p_id,
+                        p_id = item.p_id,
+                        invoice_no = item.invoice_no,
+                        extra = item.extra,
+                        type = item.type,
+                        artical = item.artical,
+                        party_name = item.party_name,
+                        lot_id = item.lot_id,
+                        carat = item.carat,
+                        price = item.price,
+                        amount = item.amount,
+                        sell_lot = item.sell_lot,
+                        is_delete = item.is_delete
+                    };
+                    db.subpurchases.Add(subpurchase_data);
+                    db.SaveChanges();
+                }
+
+                dynamic record = number;
+                purchase purch_data = new purchase()
+                {
+                    p_id = record.p_id,
+                    invoice_no = record.invoice_no,
+                    extra = record.extra,
+                    type = record.type,
+                    artical = record.artical,
+                    party_name = record.party_name,
+                    invoice_date = record.invoice_date,
+                    terms = record.terms,
+                    due_date = record.due_date,
+                    total_carat = record.total_carat,
+                    total_amount = record.total_amount,
+                    plus = record.plus,
+                    minus = record.minus,
+                    final_amount = record.final_amount,
+                    receive_amount = record.receive_amount,
+                    outstanding_amount = record.outstanding_amount,
+                    is_delete = record.is_delete,
+                    remark = record.remark,
+                    Is_stock = false
+                };
+                db.purchases.Add(purch_data);
+                db.SaveChanges();
+
+                return Ok("Record Add Successfully");
+            }
+            catch (Exception es)
+            {
+
+                return BadRequest(es.Message);
+            }
+
+        }
+        [HttpPost, EnableCors(origins: "*", headers: "*", methods: "*")]
+        public IHttpActionResult Edit(dynamic num)
+        {
+            int id = num.id;
+            subsell listsub = db.subsells.Where(z => z.p_id == id).FirstOrDefault();
+            paymentreceive_ pay_receive = db.paymentreceive_.Where(z => z.p_s_id == id && z.tmode == "buy").FirstOrDefault();
+            if (listsub == null && pay_receive == null)
+            {
+                int res = 1;
+                purchase purchases = db.purchases.Where(z => z.p_id == id).SingleOrDefault();
+                List<subpurchase> subpurchases = db.subpurchases.Where(z => z.p_id == id).ToList();
+                return Json(new { purchases = purchases, subpurchases = subpurchases, res = res });
+            }
+            else
+            {
+
+                return Ok("invoice use transaction");
+            }
+        }
+
+
+        [HttpPost, EnableCors(origins: "*", headers: "*", methods: "*")]
+        public IHttpActionResult Update(dynamic number)
+        {
+            try
+            {
+                // update Start Puchase LOT
+                var items = number.lot_data;
+                foreach (var item in items)
+                {
+                    int itemid = item.p_id;
+                    subpurchase lotDelete = db.subpurchases.Where(z => z.p_id == itemid).FirstOrDefault();
+                    if (lotDelete != null)
+                    {
+                        db.Entry(lotDelete).State = EntityState.Deleted;
+                        db.SaveChanges();
+                    }
+                }
+                var records = number.lot_data;
+                foreach (var record in records)
+                {
+                    subpurchase purchase_data = new subpurchase()
+                    {
+                        p_id = record.p_id,
+                        invoice_no = record.invoice_no,
+                        extra = record.extra,
+                        type = record.type,
+                        artical = record.artical,
+                        party_name = record.party_name,
+                        lot_id = record.lot_id,
+                        carat = record.carat,
+                        price = record.price,
+                        amount = record.amount,
+                        sell_lot = record.sell_lot,
+                        is_delete = record.is_delete
+                    };
+                    db.subpurchases.Add(purchase_data);
+                    db.SaveChanges();
+                }
+
+                // update end purchase lit
+                int id = number.id;
+                var purchase_item = number.purchase_data;
+                purchase record2 = db.purchases.Where(z => z.p_id == id).FirstOrDefault();
+                //invoice
+                record2.invoice_no = purchase_item.invoice_no;
+                record2.extra = purchase_item.extra;
+                record2.type = purchase_item.type;
+                record2.artical = purchase_item.artical;
+                record2.party_name = purchase_item.party_name;
+                record2.invoice_date = purchase_item.invoice_date;
+                record2.terms = purchase_item.terms;
+                record2.due_date = purchase_item.due_date;
+                record2.total_carat = purchase_item.total_carat;
+                record2.total_amount = purchase_item.total_amount;
+                record2.plus = purchase_item.plus;
+                record2.minus = purchase_item.minus;
+                record2.final_amount = purchase_item.final_amount;
+                record2.receive_amount = purchase_item.receive_amount;
+                record2.outstanding_amount = purchase_item.outstanding_amount;
+                record2.is_delete = purchase_item.is_delete;
+                record2.remark = purchase_item.remark;
+                db.Entry(record2).State = EntityState.Modified;
+                db.SaveChanges();
+                return Ok("Record Update Succesfully");
+            }
+            catch (Exception es)
+            {
+
+                return BadRequest(es.Message);
+            }
+
+        }
+        [HttpPost, EnableCors(origins: "*", headers: "*", methods: "*")]
+        public IHttpActionResult Delete(dynamic number)
+        {
+            int id = number.delete_data_id;
+            subsell ch = db.subsells.Where(z => z.p_id == id).FirstOrDefault();
+            paymentreceive_ pay_receive = db.paymentreceive_.Where(z => z.p_s_id == id && z.tmode == "buy").FirstOrDefault();
+            if (ch == null && pay_receive == null)
+            {
+                purchase record = db.purchases.Where(z => z.p_id == id).FirstOrDefault();
+                record.is_delete = true;
+                db.Entry(record).State = EntityState.Modified;
+                db.SaveChanges();
+                // Delete purchase lots
+                List<subpurchase> records = db.subpurchases.Where(z => z.p_id == id).ToList();
+                foreach (subpurchase item in records)
+                {
+                    item.is_delete = true;
+                    db.Entry(item).State = EntityState.Modified;
+                    db.SaveChanges();
+                }
+                return Ok("Record Delete SuccesfullY");
+            }
+            else
+            {
+
+                return Ok("Ivoice in Transaction");
+            }
+        }
+
+        //getparty
+        [HttpPost, EnableCors(origins: "*", headers: "*", methods: "*")]
+        public IHttpActionResult GetParty()
+        {
+            List<string> partyname = db.partymsts.OrderBy(z=>z.party_name).Where(z => z.party_type == "BUYER").Select(z => z.party_name).ToList();
+            purchase pur = new purchase();
+            var max = db.purchases.Select(z => z.p_id).DefaultIfEmpty(0).Max();
+            if (max == 0)
+            {
+                pur.p_id = 1;
+            }
+            else
+            {
+                pur.p_id = max + 1;
+            }
+            var max1 = db.subpurchases.Where(z => z.p_id == pur.p_id).Select(z => z.lot_id).DefaultIfEmpty(0).Max();
+            subpurchase subpur = new subpurchase();
+            if (max1 == 0)
+            {
+                subpur.lot_id = 1;
+            }
+            else
+            {
+                subpur.lot_id = max1 + 1;
+            }
+            return Json(new { partyname = partyname, max = pur.p_id, max1 = subpur.lot_id });
+            }
+            //Get Token
+            [HttpGet]
+        public IHttpActionResult Gettoken()
+        {
+            Guid gd = Guid.NewGuid(); 
+
+            return Ok(gd.ToString());
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using DiamondAccountWeb.Models;
+using System.Web;
+
+using System.Web.Http;
+using Newtonsoft.Json;
+using System.Net.Http;
+
+namespace DiamondAccountWeb.Controllers
+{
+    class arrylist
+    {
+
+    }
+}
