@@ -20,7 +20,9 @@ namespace DiamondAccountWeb
             };
             app.UseOAuthAuthorizationServer(options);
             app.UseOAuthBearerAuthentication(new OAuthBearerAuthenticationOptions());
-            WebApiConfig.Register(new System.Web.Http.HttpConfiguration());
+            System.Web.Http.HttpConfiguration config = new System.Web.Http.HttpConfiguration();
+            WebApiConfig.Register(config);
+            app.UseWebApi(config);
         }
     }
 }

@@ -1,5 +1,3 @@
-using DiamondAccountWeb.Context;
-using DiamondAccountWeb.DataModel;
 using DiamondAccountWeb.Models;
 using Newtonsoft.Json;
 using System;

@@ -1,4 +1,3 @@
-using DiamondAccountWeb.Model;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -225,7 +224,7 @@ namespace DiamondAccountWeb.Controllers
                             viaobj41.s_id = checkp_id.s_id;
                             viaobj41.sell_differnt_amount = sellDifferntAmount;
                             viaobj41.outstandingamount = number.vai_4_amount;
-                            viaobj41.vaipartyname = number.vai_;
+                            viaobj41.vaipartyname = number.vai_4;
                             viaobj41.viaamount = number.vai_4_amount;
                             viaobj41.payamount = number.vai_4_amount;
                             viaobj41.recamount = 0;

@@ -19,7 +19,7 @@ namespace DiamondAccountWeb.Controllers
         [HttpGet, EnableCors(origins: "*", headers: "*", methods: "*")]
         public IHttpActionResult Getdata()
         {
-            var parties = db.purchases.SqlQuery("select party_name from purchase");
+            var parties = db.Database.SqlQuery<string>("select party_name from purchase");
             return Ok(parties);
         }
         [HttpPost, EnableCors(origins: "*", headers: "*", methods: "*")]

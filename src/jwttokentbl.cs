@@ -1,0 +1,7 @@
+namespace DiamondAccountWeb
+{
+    public partial class jwttokentbl
+    {
+        public int id { get; set; }
+    }
+}

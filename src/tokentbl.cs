@@ -1,0 +1,8 @@
+namespace DiamondAccountWeb
+{
+    public partial class tokentbl
+    {
+        public int id { get; set; }
+        public string secredid { get; set; }
+    }
+}

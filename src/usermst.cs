@@ -1,0 +1,7 @@
+namespace DiamondAccountWeb
+{
+    public partial class usermst
+    {
+        public int id { get; set; }
+    }
+}
