@@ -56,7 +56,7 @@ namespace DiamondAccountWeb.Tests
 
         static async Task<JToken> Read(HttpResponseMessage response)
         {
-            string text = await response.Content.ReadAsStringAsync();
+            string text = response.Content == null ? "" : await response.Content.ReadAsStringAsync();
             Assert.True(response.IsSuccessStatusCode, text);
             return text.Length == 0 ? null : JToken.Parse(text);
         }
@@ -83,17 +83,45 @@ namespace DiamondAccountWeb.Tests
             });
         }
 
-        /// <summary>A sale of one purchase lot at the amount and sell difference given.</summary>
-        protected static Task<JToken> AddSale(int id, string party, int purchaseId, int lotId, double amount, double difference, double addCarat = 0, double lessCarat = 0)
+        /// <summary>The stock purchase (p_id 72) that every sale adjusts, holding 100 carats in one lot.</summary>
+        protected static async Task AddStock(string party)
+        {
+            await AddPurchase(72, party, 0, 100);
+            Sql("UPDATE purchase SET is_stock = true WHERE p_id = 72");
+        }
+
+        /// <summary>The body of a sale of one purchase lot at the amount and sell difference given.</summary>
+        protected static JObject Sale(int id, string party, int purchaseId, int lotId, double amount, double difference, double addCarat = 0, double lessCarat = 0)
         {
             var lot = new { sub_s_id = 0, invoice_no = "S" + id, s_id = id, extra = "E", type = "T", artical = "A", party_name = party, lot_id = 1, carat = 1, price = amount, amount, is_delete_lot = false, p_id = purchaseId, new_price = amount, new_amount = amount, sub_p_id = lotId, add_percent = 0, add_fixamount = 0 };
-            return Post("Sell/Add", new
+            return JObject.FromObject(new
             {
                 s_id = id, invoice_no = "S" + id, extra = "E", type = "T", artical = "A", party_name = party, invoice_date = Today, terms = 0, due_date = Today,
                 total_carat = 1, total_amount = amount, final_amount = amount, receive_amount = 0, outstanding_amount = amount, sell_carat = 1, sell_price = amount,
                 sell_invoice = amount, sell_differnt_amount = difference, plus = 0, minus = 0, is_delete = false, remark = "", vai_1 = "V1", vai_1_amount = 0,
                 vai_2 = "", vai_2_amount = 0, vai_3 = "", vai_3_amount = 0, vai_4 = "", vai_4_amount = 0, add_carat = addCarat, less_carat = lessCarat, data = new[] { lot }
             });
+        }
+
+        protected static Task<JToken> AddSale(int id, string party, int purchaseId, int lotId, double amount, double difference, double addCarat = 0, double lessCarat = 0)
+        {
+            return Post("Sell/Add", Sale(id, party, purchaseId, lotId, amount, difference, addCarat, lessCarat));
+        }
+
+        /// <summary>A payment or receipt through HDFC on a purchase ("buy") or sale ("sell"), leaving the outstanding given.</summary>
+        protected static Task<JToken> Pay(string mode, int id, string direction, double amount, double outstanding, string type = "T", double via1 = 0, double via3 = 0)
+        {
+            return Post("Payrec/Add", new
+            {
+                extra = "E", type, artical = "A", transctiontype = direction, partyname = "Ravi", p_s_id = id, tdate = Today, bankname = "HDFC", amount, carat = 1,
+                invoice_amount = amount + outstanding, tmode = mode, outstandingamount = outstanding, vai_1 = "V1", vai_1_amount = via1, vai_2 = "", vai_2_amount = 0,
+                vai_3 = "V3", vai_3_amount = via3, vai_4 = "", vai_4_amount = 0
+            });
+        }
+
+        protected static Task<JToken> AddUchina(string party, string direction, string bank, double amount)
+        {
+            return Post("uchina/Add", new { tdate = Today, partyname = party, transactiontype = direction, bankname = bank, amount, remark = "" });
         }
     }
 }
