@@ -109,13 +109,13 @@ namespace DiamondAccountWeb.Tests
         }
 
         /// <summary>A payment or receipt through HDFC on a purchase ("buy") or sale ("sell"), leaving the outstanding given.</summary>
-        protected static Task<JToken> Pay(string mode, int id, string direction, double amount, double outstanding, string type = "T", double via1 = 0, double via3 = 0)
+        protected static Task<JToken> Pay(string mode, int id, string direction, double amount, double outstanding, string type = "T", double via1 = 0, double via4 = 0)
         {
             return Post("Payrec/Add", new
             {
                 extra = "E", type, artical = "A", transctiontype = direction, partyname = "Ravi", p_s_id = id, tdate = Today, bankname = "HDFC", amount, carat = 1,
                 invoice_amount = amount + outstanding, tmode = mode, outstandingamount = outstanding, vai_1 = "V1", vai_1_amount = via1, vai_2 = "", vai_2_amount = 0,
-                vai_3 = "V3", vai_3_amount = via3, vai_4 = "", vai_4_amount = 0
+                vai_3 = "", vai_3_amount = 0, vai_4 = "V4", vai_4_amount = via4
             });
         }
 

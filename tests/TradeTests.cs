@@ -95,9 +95,9 @@ namespace DiamondAccountWeb.Tests
             Assert.Equal("5 Ravi Payment 200 0 -200|6 Ravi Receive 0 150 150", Scalar<string>(
                 "SELECT string_agg(concat_ws(' ', s_id, buypartyname, transactiontype, payamount, recamount, outstandingamount), '|' ORDER BY t_id) FROM tradinguchina"));
 
-            await Pay("sell", 7, "Receive", 1000, 0, "r", via1: 50, via3: 30);
+            await Pay("sell", 7, "Receive", 1000, 0, "r", via1: 50, via4: 30);
             await Pay("sell", 8, "Receive", 1000, 0, "r");
-            Assert.Equal("7 V1 Payment 50 0 50|7 V3 Payment 30 0 30|7 0 Payment 150 0 150|8 0 Receive 0 -80 -80", Scalar<string>(
+            Assert.Equal("7 V1 Payment 50 0 50|7 V4 Payment 30 0 30|7 0 Payment 150 0 150|8 0 Receive 0 -80 -80", Scalar<string>(
                 "SELECT string_agg(concat_ws(' ', s_id, vaipartyname, transactiontype, payamount, recamount, outstandingamount), '|' ORDER BY v_id) FROM viauchina"));
             Assert.Equal(2, Scalar<long>("SELECT count(*) FROM tradinguchina"));
         }
