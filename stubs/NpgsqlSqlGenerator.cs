@@ -1,13 +1,12 @@
 // Part of the stand-in EF6 provider for PostgreSQL: turns Entity Framework command trees into
 // PostgreSQL SQL. Every relational input becomes a subquery whose columns are flat: a member of a nested
 // row is named by its path ("left.party_name"), so a property chain v.left.party_name reads "v"."left.party_name".
-// Constants are sent as parameters.
+// Constants are sent as parameters. Only the trees that this project's LINQ produces are translated.
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Entity.Core.Common.CommandTrees;
 using System.Data.Entity.Core.Metadata.Edm;
-using System.Globalization;
 using System.Linq;
 
 namespace Npgsql
@@ -30,29 +29,16 @@ namespace Npgsql
                     return Query(query.Query);
                 case DbInsertCommandTree insert:
                     var columns = insert.SetClauses.Cast<DbSetClause>().ToList();
-                    string sql = "INSERT INTO " + Table(insert.Target) + (columns.Count == 0 ? " DEFAULT VALUES" :
-                        " (" + string.Join(", ", columns.Select(c => Quote(((DbPropertyExpression)c.Property).Property.Name))) +
-                        ") VALUES (" + string.Join(", ", columns.Select(c => Scalar(c.Value))) + ")");
-                    return sql + Returning(insert.Returning);
+                    return "INSERT INTO " + From(insert.Target) + " (" + string.Join(", ", columns.Select(c => Quote(((DbPropertyExpression)c.Property).Property.Name))) +
+                        ") VALUES (" + string.Join(", ", columns.Select(c => Scalar(c.Value))) + ")" + (insert.Returning == null ? "" : " RETURNING " + SelectList(insert.Returning));
                 case DbUpdateCommandTree update:
-                    return "UPDATE " + Table(update.Target) + " SET " +
+                    return "UPDATE " + From(update.Target) + " SET " +
                         string.Join(", ", update.SetClauses.Cast<DbSetClause>().Select(c => Quote(((DbPropertyExpression)c.Property).Property.Name) + " = " + Scalar(c.Value))) +
-                        " WHERE " + Scalar(update.Predicate) + Returning(update.Returning);
+                        " WHERE " + Scalar(update.Predicate);
                 case DbDeleteCommandTree delete:
-                    return "DELETE FROM " + Table(delete.Target) + " WHERE " + Scalar(delete.Predicate);
+                    return "DELETE FROM " + From(delete.Target) + " WHERE " + Scalar(delete.Predicate);
             }
             throw new NotSupportedException(tree.CommandTreeKind.ToString());
-        }
-
-        string Returning(DbExpression returning)
-        {
-            return returning == null ? "" : " RETURNING " + SelectList(returning);
-        }
-
-        string Table(DbExpressionBinding target)
-        {
-            var set = ((DbScanExpression)target.Expression).Target;
-            return Quote(set.Schema ?? "public") + "." + Quote(set.Table ?? set.Name) + " AS " + Quote(target.VariableName);
         }
 
         /// <summary>A whole SELECT statement for a relational expression.</summary>
@@ -60,75 +46,38 @@ namespace Npgsql
         {
             switch (e)
             {
-                case DbScanExpression scan:
-                    return "SELECT * FROM " + Quote(scan.Target.Schema ?? "public") + "." + Quote(scan.Target.Table ?? scan.Target.Name);
                 case DbFilterExpression filter:
                     return "SELECT * FROM " + From(filter.Input) + " WHERE " + Scalar(filter.Predicate);
                 case DbProjectExpression project:
                     return "SELECT " + SelectList(project.Projection) + " FROM " + From(project.Input);
                 case DbSortExpression sort:
-                    return "SELECT * FROM " + From(sort.Input) + OrderBy(sort.SortOrder);
-                case DbSkipExpression skip:
-                    return "SELECT * FROM " + From(skip.Input) + OrderBy(skip.SortOrder) + " OFFSET " + Scalar(skip.Count);
+                    return "SELECT * FROM " + From(sort.Input) + " ORDER BY " + string.Join(", ", sort.SortOrder.Select(c => Scalar(c.Expression) + (c.Ascending ? " ASC" : " DESC")));
                 case DbLimitExpression limit:
-                    string argument = limit.Argument is DbSortExpression || limit.Argument is DbSkipExpression
-                        ? Query(limit.Argument) : "SELECT * FROM (" + Query(limit.Argument) + ") AS " + Quote("limit");
-                    return argument + " LIMIT " + Scalar(limit.Limit);
-                case DbDistinctExpression distinct:
-                    return "SELECT DISTINCT * FROM (" + Query(distinct.Argument) + ") AS " + Quote("distinct");
-                case DbUnionAllExpression union:
-                    return "(" + Query(union.Left) + ") UNION ALL (" + Query(union.Right) + ")";
-                case DbJoinExpression join:
-                    string kind = join.ExpressionKind == DbExpressionKind.LeftOuterJoin ? " LEFT JOIN "
-                        : join.ExpressionKind == DbExpressionKind.FullOuterJoin ? " FULL JOIN " : " INNER JOIN ";
-                    return Joined(new[] { join.Left, join.Right }, From(join.Left) + kind + From(join.Right) + " ON " + Scalar(join.JoinCondition));
-                case DbCrossJoinExpression cross:
-                    return Joined(cross.Inputs, string.Join(" CROSS JOIN ", cross.Inputs.Select(From)));
-                case DbApplyExpression apply:
-                    string lateral = apply.ExpressionKind == DbExpressionKind.OuterApply
-                        ? " LEFT JOIN LATERAL " + From(apply.Apply) + " ON TRUE" : " CROSS JOIN LATERAL " + From(apply.Apply);
-                    return Joined(new[] { apply.Input, apply.Apply }, From(apply.Input) + lateral);
-                case DbGroupByExpression group:
+                    return Query(limit.Argument) + " LIMIT " + Scalar(limit.Limit);
+                case DbJoinExpression join when join.ExpressionKind == DbExpressionKind.LeftOuterJoin:
+                    // DefaultIfEmpty(): the input beside a one-row table, each column named by its input's variable and its own path.
+                    var columns = new[] { join.Left, join.Right }.SelectMany(b => Flat(Element(b.Expression), "").Select(c => Quote(b.VariableName) + "." + Name(c) + " AS " + Name(Path(b.VariableName, c))));
+                    return "SELECT " + string.Join(", ", columns) + " FROM " + From(join.Left) + " LEFT JOIN " + From(join.Right) + " ON " + Scalar(join.JoinCondition);
+                case DbGroupByExpression group when group.Keys.Count == 0:
+                    // Sum() and Max() over the whole input.
                     aliases[group.Input.GroupVariableName] = group.Input.VariableName;
                     var names = ((RowType)Element(group)).Properties.Select(p => Quote(p.Name)).ToList();
-                    var items = group.Keys.Select(Scalar).Concat(group.Aggregates.Select(Aggregate)).ToList();
+                    var items = group.Aggregates.Cast<DbFunctionAggregate>().Select(a => a.Function.Name.ToUpperInvariant() + "(" + Scalar(a.Arguments.Single()) + ")").ToList();
                     return "SELECT " + string.Join(", ", items.Select((item, i) => item + " AS " + names[i])) +
-                        " FROM (" + Query(group.Input.Expression) + ") AS " + Quote(group.Input.VariableName) +
-                        (group.Keys.Count == 0 ? "" : " GROUP BY " + string.Join(", ", group.Keys.Select(Scalar)));
+                        " FROM (" + Query(group.Input.Expression) + ") AS " + Quote(group.Input.VariableName);
                 case DbNewInstanceExpression collection:
-                    if (collection.Arguments.Count == 0)
-                        return "SELECT " + string.Join(", ", Flat(Element(collection), "").Select(c => "NULL AS " + Name(c))) + " WHERE FALSE";
-                    return string.Join(" UNION ALL ", collection.Arguments.Select(a => "SELECT " + SelectList(a)));
+                    return "SELECT " + SelectList(collection.Arguments.Single());
             }
             throw new NotSupportedException(e.ExpressionKind.ToString());
-        }
-
-        /// <summary>The inputs of a join side by side, each column named by its input's variable and its own path.</summary>
-        string Joined(IEnumerable<DbExpressionBinding> inputs, string from)
-        {
-            var columns = inputs.SelectMany(b => Flat(Element(b.Expression), "").Select(c => Quote(b.VariableName) + "." + Name(c) + " AS " + Name(Path(b.VariableName, c))));
-            return "SELECT " + string.Join(", ", columns) + " FROM " + from;
         }
 
         string From(DbExpressionBinding binding)
         {
             var scan = binding.Expression as DbScanExpression;
             string source = scan != null
-                ? Quote(scan.Target.Schema ?? "public") + "." + Quote(scan.Target.Table ?? scan.Target.Name)
+                ? Quote(scan.Target.Schema) + "." + Quote(scan.Target.Name)
                 : "(" + Query(binding.Expression) + ")";
             return source + " AS " + Quote(binding.VariableName);
-        }
-
-        string OrderBy(IList<DbSortClause> clauses)
-        {
-            return " ORDER BY " + string.Join(", ", clauses.Select(c => Scalar(c.Expression) + (c.Ascending ? " ASC" : " DESC")));
-        }
-
-        string Aggregate(DbAggregate aggregate)
-        {
-            var function = (DbFunctionAggregate)aggregate;
-            string arguments = string.Join(", ", function.Arguments.Select(Scalar));
-            return function.Function.Name.ToUpperInvariant() + "(" + (function.Distinct ? "DISTINCT " : "") + (arguments.Length == 0 ? "*" : arguments) + ")";
         }
 
         /// <summary>The select list of an expression: a row or entity spreads into its flat columns.</summary>
@@ -146,8 +95,6 @@ namespace Npgsql
                 var members = ((StructuralType)row.ResultType.EdmType).Members.OfType<EdmProperty>().ToList();
                 return row.Arguments.SelectMany((a, i) => Columns(a, Path(path, members[i].Name)));
             }
-            if (e is DbNullExpression)
-                return Flat(e.ResultType.EdmType, "").Select(c => new KeyValuePair<string, string>(Path(path, c), "NULL"));
             return Flat(e.ResultType.EdmType, "").Select(c => new KeyValuePair<string, string>(Path(path, c), Reference(e, c)));
         }
 
@@ -168,33 +115,21 @@ namespace Npgsql
                 case DbParameterReferenceExpression reference:
                     return "@" + reference.ParameterName;
                 case DbNullExpression _:
-                    return e.ResultType.EdmType is PrimitiveType ? "CAST(NULL AS " + StoreTypeName(e) + ")" : "NULL";
+                    return "CAST(NULL AS " + StoreTypeName(((PrimitiveType)e.ResultType.EdmType).PrimitiveTypeKind) + ")";
                 case DbPropertyExpression _:
                 case DbVariableReferenceExpression _:
                     return Reference(e, "");
                 case DbComparisonExpression comparison:
                     return "(" + Scalar(comparison.Left) + " " + Operator(comparison.ExpressionKind) + " " + Scalar(comparison.Right) + ")";
-                case DbArithmeticExpression arithmetic:
-                    if (arithmetic.ExpressionKind == DbExpressionKind.UnaryMinus)
-                        return "(-" + Scalar(arithmetic.Arguments[0]) + ")";
-                    return "(" + Scalar(arithmetic.Arguments[0]) + " " + Operator(arithmetic.ExpressionKind) + " " + Scalar(arithmetic.Arguments[1]) + ")";
                 case DbAndExpression and:
                     return "(" + Scalar(and.Left) + " AND " + Scalar(and.Right) + ")";
                 case DbOrExpression or:
                     return "(" + Scalar(or.Left) + " OR " + Scalar(or.Right) + ")";
-                case DbNotExpression not:
-                    return "(NOT " + Scalar(not.Argument) + ")";
                 case DbIsNullExpression isNull:
                     return "(" + Scalar(isNull.Argument) + " IS NULL)";
                 case DbCaseExpression @case:
                     return "CASE" + string.Concat(@case.When.Select((w, i) => " WHEN " + Scalar(w) + " THEN " + Scalar(@case.Then[i]))) +
                         " ELSE " + Scalar(@case.Else) + " END";
-                case DbCastExpression cast:
-                    return "CAST(" + Scalar(cast.Argument) + " AS " + StoreTypeName(cast) + ")";
-                case DbElementExpression element:
-                    return "(" + Query(element.Argument) + ")";
-                case DbIsEmptyExpression empty:
-                    return "(NOT EXISTS (" + Query(empty.Argument) + "))";
             }
             throw new NotSupportedException(e.ExpressionKind.ToString());
         }
@@ -220,16 +155,9 @@ namespace Npgsql
             switch (kind)
             {
                 case DbExpressionKind.Equals: return "=";
-                case DbExpressionKind.NotEquals: return "<>";
-                case DbExpressionKind.LessThan: return "<";
                 case DbExpressionKind.LessThanOrEquals: return "<=";
                 case DbExpressionKind.GreaterThan: return ">";
                 case DbExpressionKind.GreaterThanOrEquals: return ">=";
-                case DbExpressionKind.Plus: return "+";
-                case DbExpressionKind.Minus: return "-";
-                case DbExpressionKind.Multiply: return "*";
-                case DbExpressionKind.Divide: return "/";
-                case DbExpressionKind.Modulo: return "%";
             }
             throw new NotSupportedException(kind.ToString());
         }
@@ -261,11 +189,6 @@ namespace Npgsql
         static string Quote(string name)
         {
             return "\"" + name.Replace("\"", "\"\"") + "\"";
-        }
-
-        static string StoreTypeName(DbExpression e)
-        {
-            return StoreTypeName(((PrimitiveType)e.ResultType.EdmType).PrimitiveTypeKind);
         }
 
         public static string StoreTypeName(PrimitiveTypeKind kind)

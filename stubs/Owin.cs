@@ -82,7 +82,7 @@ namespace Owin
                 var form = new FormDataCollection(request.Content == null ? "" : await request.Content.ReadAsStringAsync());
                 if (form.Get("grant_type") != "password")
                     return Answer(HttpStatusCode.BadRequest, new JObject { ["error"] = "unsupported_grant_type" });
-                var client = new OAuthValidateClientAuthenticationContext(options);
+                var client = new OAuthValidateClientAuthenticationContext();
                 await options.Provider.ValidateClientAuthentication(client);
                 if (!client.IsValidated)
                     return Answer(HttpStatusCode.BadRequest, new JObject { ["error"] = "invalid_client" });
@@ -320,12 +320,6 @@ namespace Microsoft.Owin.Security.OAuth
 
     public class OAuthValidateClientAuthenticationContext
     {
-        public OAuthValidateClientAuthenticationContext(OAuthAuthorizationServerOptions options)
-        {
-            Options = options;
-        }
-
-        public OAuthAuthorizationServerOptions Options { get; private set; }
         public bool IsValidated { get; private set; }
 
         public bool Validated()
