@@ -51,7 +51,11 @@ namespace DiamondAccountWeb.Tests
 
         static async Task<string> Due(string transaction, string party, string chbox)
         {
-            var rows = await Post("Report/Getdueinvoicedetail", new { extra = "E", type = "T", artical = "A", transaction, partyname = party, fromdate = Today.AddDays(-10), todate = Today.AddDays(40), chbox });
+            return Rows(await Post("Report/Getdueinvoicedetail", new { extra = "E", type = "T", artical = "A", transaction, partyname = party, fromdate = Today.AddDays(-10), todate = Today.AddDays(40), chbox }));
+        }
+
+        static string Rows(JToken rows)
+        {
             return string.Join(" ", rows.Select(r => r["id"] + ":" + r["dueday"]).OrderBy(r => r));
         }
 
@@ -77,8 +81,8 @@ namespace DiamondAccountWeb.Tests
             Assert.Equal("", await Due("sell", "Mohan", "F"));
 
             var due = new { extra = "E", type = "T", artical = "A", transaction = "buy", partyname = "all", fromdate = Today.AddDays(-10), todate = Today.AddDays(40) };
-            Assert.Equal(new[] { -30, -10, 0, 5 }, (await Post("Report/Getdueinvoice", due)).Select(r => (int)r["dueday"]).OrderBy(d => d));
-            Assert.Equal(5, (await Post("Report/Getdueinvoice", new { due.extra, due.type, due.artical, due.transaction, partyname = "Mohan", due.fromdate, due.todate })).Count());
+            Assert.Equal("1:-30 2:5 3:-10 72:0", Rows(await Post("Report/Getdueinvoice", due)));
+            Assert.Equal("1:-30 2:5 2:5 3:-10 72:0", Rows(await Post("Report/Getdueinvoice", new { due.extra, due.type, due.artical, due.transaction, partyname = "Mohan", due.fromdate, due.todate })));
 
             var buy = await Post("Report/SelectinvoicefullDetail", new { id = 3, ttype = "buy" });
             Assert.Equal("P3", (string)buy["b_p"].Single()["invoice_no"]);
