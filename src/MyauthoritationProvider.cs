@@ -1,4 +1,5 @@
 using Microsoft.Owin.Security.OAuth;
+using System.Configuration;
 using System.Security.Claims;
 using System.Threading.Tasks;
 using System.Web;
@@ -15,7 +16,7 @@ namespace DiamondAccountWeb
         public override async Task GrantResourceOwnerCredentials(OAuthGrantResourceOwnerCredentialsContext context)
         {
             ClaimsIdentity ident = new ClaimsIdentity(context.Options.AuthenticationType);
-            if(context.UserName == "admin" && context.Password == "admin")
+            if(context.UserName == ConfigurationManager.AppSettings["AdminUserName"] && context.Password == ConfigurationManager.AppSettings["AdminPassword"])
             {
                 ident.AddClaim(new Claim( ClaimTypes.Role, "admin"));
                 ident.AddClaim(new Claim("username", "user"));

@@ -133,12 +133,17 @@ namespace Owin
         public static IAppBuilder UseWebApi(this IAppBuilder app, HttpConfiguration configuration)
         {
             var server = new HttpMessageInvoker(new HttpServer(configuration));
-            return app.Use((request, next) =>
+            return app.Use(async (request, next) =>
             {
                 var context = request.GetRequestContext();
                 var policy = configuration.IncludeErrorDetailPolicy;
                 context.IncludeErrorDetail = policy == IncludeErrorDetailPolicy.Always || (policy != IncludeErrorDetailPolicy.Never && context.IsLocal);
-                return server.SendAsync(request, CancellationToken.None);
+                HttpResponseMessage response = await server.SendAsync(request, CancellationToken.None);
+                // The answer is written out before the request's resources, its controller among them, are disposed.
+                if (response.Content != null)
+                    await response.Content.LoadIntoBufferAsync();
+                request.DisposeRequestResources();
+                return response;
             });
         }
     }

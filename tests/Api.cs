@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
@@ -43,15 +45,36 @@ namespace DiamondAccountWeb.Tests
                 return db.Database.SqlQuery<T>(sql, parameters).FirstOrDefault();
         }
 
-        protected static async Task<JToken> Post(string action, object body = null)
+        protected static Task<HttpResponseMessage> RequestToken(HttpClient client, string user, string password)
         {
-            string json = JsonConvert.SerializeObject(body ?? new { });
-            return await Read(await Client.PostAsync("api/" + action, new StringContent(json, Encoding.UTF8, "application/json")));
+            return client.PostAsync("token", new FormUrlEncodedContent(new Dictionary<string, string>
+            {
+                ["grant_type"] = "password", ["username"] = user, ["password"] = password
+            }));
         }
 
-        protected static async Task<JToken> Get(string action)
+        /// <summary>Calls an action, with a new token of the built-in account when signed in; POST bodies are JSON.</summary>
+        protected static async Task<HttpResponseMessage> Call(HttpMethod method, string action, object body = null, bool signedIn = false)
         {
-            return await Read(await Client.GetAsync("api/" + action));
+            var request = new HttpRequestMessage(method, "api/" + action);
+            if (method == HttpMethod.Post)
+                request.Content = new StringContent(JsonConvert.SerializeObject(body ?? new { }), Encoding.UTF8, "application/json");
+            if (signedIn)
+            {
+                var token = JObject.Parse(await (await RequestToken(Client, "admin", "admin")).Content.ReadAsStringAsync());
+                request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", (string)token["access_token"]);
+            }
+            return await Client.SendAsync(request);
+        }
+
+        protected static async Task<JToken> Post(string action, object body = null, bool signedIn = false)
+        {
+            return await Read(await Call(HttpMethod.Post, action, body, signedIn));
+        }
+
+        protected static async Task<JToken> Get(string action, bool signedIn = false)
+        {
+            return await Read(await Call(HttpMethod.Get, action, null, signedIn));
         }
 
         static async Task<JToken> Read(HttpResponseMessage response)
@@ -121,7 +144,7 @@ namespace DiamondAccountWeb.Tests
 
         protected static Task<JToken> AddUchina(string party, string direction, string bank, double amount)
         {
-            return Post("uchina/Add", new { tdate = Today, partyname = party, transactiontype = direction, bankname = bank, amount, remark = "" });
+            return Post("uchina/Add", new { tdate = Today, partyname = party, transactiontype = direction, bankname = bank, amount, remark = "" }, true);
         }
     }
 }

@@ -82,7 +82,7 @@ namespace DiamondAccountWeb.Tests
 
             var due = new { extra = "E", type = "T", artical = "A", transaction = "buy", partyname = "all", fromdate = Today.AddDays(-10), todate = Today.AddDays(40) };
             Assert.Equal("1:-30 2:5 3:-10 72:0", Rows(await Post("Report/Getdueinvoice", due)));
-            Assert.Equal("1:-30 2:5 2:5 3:-10 72:0", Rows(await Post("Report/Getdueinvoice", new { due.extra, due.type, due.artical, due.transaction, partyname = "Mohan", due.fromdate, due.todate })));
+            Assert.Equal("2:5", Rows(await Post("Report/Getdueinvoice", new { due.extra, due.type, due.artical, due.transaction, partyname = "Mohan", due.fromdate, due.todate })));
 
             var buy = await Post("Report/SelectinvoicefullDetail", new { id = 3, ttype = "buy" });
             Assert.Equal("P3", (string)buy["b_p"].Single()["invoice_no"]);

@@ -82,11 +82,11 @@ namespace DiamondAccountWeb.Tests
             Assert.Equal("Record Update Succesfully", (string)await Post("Purchase/Update", new { id = 1, lot_data = new[] { lot }, purchase_data = purchase }));
             edit = await Post("Purchase/Edit", new { id = 1 });
             Assert.Equal(7, (double)edit["purchases"]["total_carat"]);
-            Assert.Equal(new[] { 2, 3 }, edit["subpurchases"].Select(l => (int)l["lot_id"]).OrderBy(n => n));
+            Assert.Equal(new[] { 3 }, edit["subpurchases"].Select(l => (int)l["lot_id"]));
 
             Assert.Equal("Record Delete SuccesfullY", (string)await Post("Purchase/Delete", new { delete_data_id = 1 }));
             Assert.Equal(72, (int)(await Post("Purchase/Getlist")).Single()["p_id"]);
-            Assert.Equal(2, Scalar<long>("SELECT count(*) FROM subpurchase WHERE p_id = 1 AND is_delete"));
+            Assert.Equal(1, Scalar<long>("SELECT count(*) FROM subpurchase WHERE p_id = 1 AND is_delete"));
         }
 
         [Fact]

@@ -12,14 +12,6 @@ namespace DiamondAccountWeb.Tests
 {
     public class PipelineTests : Api
     {
-        static Task<HttpResponseMessage> RequestToken(HttpClient client, string user, string password)
-        {
-            return client.PostAsync("token", new FormUrlEncodedContent(new Dictionary<string, string>
-            {
-                ["grant_type"] = "password", ["username"] = user, ["password"] = password
-            }));
-        }
-
         static async Task<HttpResponseMessage> GetProtected(string token)
         {
             var request = new HttpRequestMessage(HttpMethod.Get, "api/Data/GetforAutotication");

@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -25,21 +27,30 @@ namespace DiamondAccountWeb.Tests
             Assert.Equal(new[] { "Mohan" }, next["sellbroker"].Values<string>());
             Assert.Equal(1, (int)next["s_id"]);
             Assert.Equal(3, (await Post("Sell/Selectlot", OpenLots)).Count());
+            // A lot that does not exist fails the sale, and nothing of it stays.
+            Assert.Equal(HttpStatusCode.BadRequest, (await Call(HttpMethod.Post, "Sell/Add", Sale(1, "Mohan", 1, 9, 500, 100, lessCarat: 4))).StatusCode);
+            Assert.Equal("0 100", Scalar<string>("SELECT (SELECT count(*) FROM subsell) || ' ' || total_carat FROM purchase WHERE p_id = 72"));
 
-            Assert.Equal("Record Add Successfully", (string)await AddSale(1, "Mohan", 1, 2, 500, 100, addCarat: 1, lessCarat: 4));
-            Assert.Equal(new[] { 1, 3 }, (await Post("Sell/Selectlot", OpenLots)).Select(l => (int)l["sub_p_id"]).OrderBy(n => n));
+            var sold = Sale(1, "Mohan", 1, 2, 500, 100, addCarat: 1, lessCarat: 4);
+            var secondLot = (JObject)sold["data"][0].DeepClone();
+            secondLot["sub_p_id"] = 3;
+            ((JArray)sold["data"]).Add(secondLot);
+            Assert.Equal("Record Add Successfully", (string)await Post("Sell/Add", sold));
+            Assert.Equal(new[] { 1 }, (await Post("Sell/Selectlot", OpenLots)).Select(l => (int)l["sub_p_id"]));
             Assert.Equal(103, StockCarats());
             Assert.Equal(4, Scalar<double>("SELECT less_carat FROM stockloss WHERE s_id = 1"));
             Assert.Equal(2, (int)(await Post("Sell/Getsell"))["s_id"]);
 
+            // The update replaces the sale's two lots and its carat adjustment.
             var sale = Sale(1, "Mohan", 1, 2, 600, 100, lessCarat: 2);
             Assert.Equal("Record Update Succesfully", (string)await Post("Sell/Update", new { id = 1, lot_data = sale["data"], sell_data = sale }));
-            Assert.Equal(105, StockCarats());
+            Assert.Equal(102, StockCarats());
+            Assert.Equal(1, Scalar<long>("SELECT count(*) FROM subsell WHERE s_id = 1"));
             Assert.Equal(2, Scalar<double>("SELECT less_carat FROM stockloss WHERE s_id = 1"));
             Assert.Equal(600, (double)(await Get("Sell/Getlist")).Single()["final_amount"]);
 
             Assert.Equal("Remove", (string)await Post("Sell/Removeselllot", new { id = 2 }));
-            Assert.Equal(3, (await Post("Sell/Selectlot", OpenLots)).Count());
+            Assert.Equal(2, (await Post("Sell/Selectlot", OpenLots)).Count());
             Assert.Equal("Record Delete Succesfully", (string)await Post("Sell/Delete", new { delete_data_id = 1 }));
             Assert.Empty(await Get("Sell/Getlist"));
         }
@@ -56,7 +67,7 @@ namespace DiamondAccountWeb.Tests
             await AddParty("Ravi", "BUYER");
             await AddStock("Ravi");
             await AddPurchase(1, "Ravi", 30, 10);
-            await AddSale(5, "Ravi", 1, 2, 8000, 100);
+            await AddSale(1, "Ravi", 1, 2, 8000, 100);
             Assert.Equal(new[] { 1, 72 }, await Invoices("buy", "F"));
 
             Assert.Equal("Record save", (string)await Pay("buy", 1, "Payment", 400, 600));
@@ -65,18 +76,23 @@ namespace DiamondAccountWeb.Tests
             Assert.Equal(new[] { 1 }, await Invoices("buy", "T"));
             Assert.Equal(1000, Scalar<double>("SELECT receive_amount FROM purchase WHERE p_id = 1"));
 
-            await Pay("sell", 5, "Receive", 3000, 5000);
-            Assert.Equal(new[] { 5 }, await Invoices("sell", "F"));
+            // The sale shares id 1 with the purchase; each invoice counts its own payments.
+            await Pay("sell", 1, "Receive", 3000, 5000);
+            Assert.Equal(new[] { 1 }, await Invoices("sell", "F"));
             Assert.Empty(await Invoices("sell", "T"));
-            Assert.Equal("ivoice use in Transaction", (string)await Post("Sell/Delete", new { delete_data_id = 5 }));
+            Assert.Equal(3000, Scalar<double>("SELECT receive_amount FROM sell WHERE s_id = 1"));
+            Assert.Equal("ivoice use in Transaction", (string)await Post("Sell/Delete", new { delete_data_id = 1 }));
             Assert.Equal(0, Scalar<long>("SELECT (SELECT count(*) FROM tradinguchina) + (SELECT count(*) FROM viauchina)"));
 
-            Assert.Equal(2, (await Post("Payrec/Getselectedinvoice", new { p_s_id = 1 })).Count());
+            Assert.Equal(3, (await Post("Payrec/Getselectedinvoice", new { p_s_id = 1 })).Count());
             Assert.Equal("Record Delete", (string)await Post("Payrec/Delete", new { delete_data_id = 1, record_id = 2 }));
             Assert.Equal("400 600", Scalar<string>("SELECT receive_amount || ' ' || outstanding_amount FROM purchase WHERE p_id = 1"));
-            Assert.Equal(2, (await Get("Payrec/Detaildata")).Count());
+            await Post("Payrec/Delete", new { delete_data_id = 1, record_id = 3 });
+            Assert.Equal("0 8000", Scalar<string>("SELECT receive_amount || ' ' || outstanding_amount FROM sell WHERE s_id = 1"));
             Assert.Equal(30, (int)await Get("Payrec/dateshow"));
-            await Get("Payrec/alldelete");
+            Assert.Equal(HttpStatusCode.Unauthorized, (await Call(HttpMethod.Get, "Payrec/alldelete")).StatusCode);
+            Assert.Single(await Get("Payrec/Detaildata"));
+            await Get("Payrec/alldelete", true);
             Assert.Empty(await Get("Payrec/Detaildata"));
         }
 
@@ -86,6 +102,11 @@ namespace DiamondAccountWeb.Tests
             await AddParty("Ravi", "BUYER");
             await AddStock("Ravi");
             await AddPurchase(1, "Ravi", 30, 10);
+            // A settled sale whose only lot was taken back keeps its receipt and writes no uchina row.
+            await AddSale(9, "Mohan", 1, 2, 1000, 150);
+            await Post("Sell/Removeselllot", new { id = 2 });
+            Assert.Equal("Record save", (string)await Pay("sell", 9, "Receive", 1000, 0, "t"));
+            Assert.Equal(1000, Scalar<double>("SELECT receive_amount FROM sell WHERE s_id = 9"));
             double[] differences = { -200, 150, 150, -80 };
             for (int i = 0; i < differences.Length; i++)
                 await AddSale(5 + i, "Mohan", 1, 2, 1000, differences[i]);

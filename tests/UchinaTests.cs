@@ -1,4 +1,6 @@
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -35,9 +37,12 @@ namespace DiamondAccountWeb.Tests
             Assert.Equal("Record save", (string)await AddUchina("Ravi", "Payment", "HDFC", 500));
             await AddUchina("Mohan", "Receive", "HDFC", 300);
             Assert.Equal("0 500", await Entry(1));
+            // Entries are added and deleted by a signed-in caller alone.
+            Assert.Equal(HttpStatusCode.Unauthorized, (await Call(HttpMethod.Post, "uchina/Add", new { tdate = Today, partyname = "Ravi", transactiontype = "Payment", bankname = "HDFC", amount = 1, remark = "" })).StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await Call(HttpMethod.Post, "uchina/Delete", new { delete_data_id = 2 })).StatusCode);
             await Settle(1, 200, 300);
-            Assert.Equal("Sorry Use in Transaction", (string)await Post("uchina/Delete", new { delete_data_id = 1 }));
-            Assert.Equal("Record Delete", (string)await Post("uchina/Delete", new { delete_data_id = 2 }));
+            Assert.Equal("Sorry Use in Transaction", (string)await Post("uchina/Delete", new { delete_data_id = 1 }, true));
+            Assert.Equal("Record Delete", (string)await Post("uchina/Delete", new { delete_data_id = 2 }, true));
             Assert.Equal(1, (int)(await Get("uchina/Getalllist")).Single()["u_id"]);
         }
 
@@ -93,12 +98,15 @@ namespace DiamondAccountWeb.Tests
             var settlements = await Post("Alluchinapayrec/Getuchinaalltransaction", new { all_id = 1, alluchinapayrec = "tuchina" });
             Assert.Equal(100, (double)settlements.Single()["amount"]);
 
-            await Post("Alluchinapayrec/Delete", new { delete_data_id = 1, uchina_type = "tuchina" });
-            Assert.Equal("0 150", Scalar<string>("SELECT concat_ws(' ', recamount, outstandingamount) FROM tradinguchina WHERE t_id = 1"));
-            await Post("Alluchinapayrec/Delete", new { delete_data_id = 1, uchina_type = "vuchina" });
-            Assert.Equal("0 50", Scalar<string>("SELECT concat_ws(' ', recamount, outstandingamount) FROM viauchina WHERE v_id = 1"));
+            // Each delete resets its own row and removes the settlements of its own kind alone.
             await Post("Alluchinapayrec/Delete", new { delete_data_id = 1, uchina_type = "guchina" });
             Assert.Equal("0 500", await Entry(1));
+            Assert.Equal("tuchina vuchina", Scalar<string>("SELECT string_agg(uchina_type, ' ' ORDER BY id) FROM alluchinapayrec"));
+            await Post("Alluchinapayrec/Delete", new { delete_data_id = 1, uchina_type = "vuchina" });
+            Assert.Equal("0 50", Scalar<string>("SELECT concat_ws(' ', recamount, outstandingamount) FROM viauchina WHERE v_id = 1"));
+            Assert.Equal("tuchina", Scalar<string>("SELECT string_agg(uchina_type, ' ' ORDER BY id) FROM alluchinapayrec"));
+            await Post("Alluchinapayrec/Delete", new { delete_data_id = 1, uchina_type = "tuchina" });
+            Assert.Equal("0 150 150", Scalar<string>("SELECT concat_ws(' ', payamount, recamount, outstandingamount) FROM tradinguchina WHERE t_id = 1"));
         }
 
         [Fact]

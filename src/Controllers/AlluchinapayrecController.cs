@@ -208,7 +208,7 @@ namespace DiamondAccountWeb.Controllers
                 db.SaveChanges();
 
 
-                foreach (var file in db.alluchinapayrecs.Where(z => z.all_id == delete_id).ToList())
+                foreach (var file in db.alluchinapayrecs.Where(z => z.all_id == delete_id && z.uchina_type == uchinaType).ToList())
                 {
                     db.Entry(file).State = System.Data.Entity.EntityState.Deleted;
                     db.SaveChanges();
@@ -224,7 +224,7 @@ namespace DiamondAccountWeb.Controllers
                 db.Entry(v).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
 
-                foreach (var file in db.alluchinapayrecs.Where(z =>z.all_id == delete_id).ToList())
+                foreach (var file in db.alluchinapayrecs.Where(z =>z.all_id == delete_id && z.uchina_type == uchinaType).ToList())
                 {
                     db.Entry(file).State = System.Data.Entity.EntityState.Deleted;
                     db.SaveChanges();
@@ -235,12 +235,19 @@ namespace DiamondAccountWeb.Controllers
             if (uchinaType == "tuchina")
             {
                 tradinguchina t = db.tradinguchinas.Where(z => z.t_id == delete_id).FirstOrDefault();
-                t.recamount = 0;
+                if (t.transactiontype == "Receive")
+                {
+                    t.payamount = 0;
+                }
+                else
+                {
+                    t.recamount = 0;
+                }
                 t.outstandingamount = (double)t.sell_differnt_amount;
                 db.Entry(t).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
 
-                foreach (var file in db.alluchinapayrecs.Where(z => z.all_id == delete_id).ToList())
+                foreach (var file in db.alluchinapayrecs.Where(z => z.all_id == delete_id && z.uchina_type == uchinaType).ToList())
                 {
                     db.Entry(file).State = System.Data.Entity.EntityState.Deleted;
                     db.SaveChanges();
@@ -269,6 +276,14 @@ namespace DiamondAccountWeb.Controllers
 
 
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 
 

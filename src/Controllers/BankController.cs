@@ -109,5 +109,14 @@ namespace DiamondAccountWeb.Controllers
 
             return Ok(totalP);
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 }

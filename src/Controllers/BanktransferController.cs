@@ -109,5 +109,14 @@ namespace DiamondAccountWeb.Controllers
                 return Ok("Id not Exits");
             }
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 }

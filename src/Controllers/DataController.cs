@@ -31,5 +31,14 @@ namespace DiamondAccountWeb.Controllers
             return Ok(partymsts);
         }
         DiamAccountEntities db = new DiamAccountEntities();
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 }

@@ -109,6 +109,10 @@ namespace DiamondAccountWeb.Controllers
         {
             int checkname = number.party_id;
             partymst updatedflight = db.partymsts.Where(z => z.party_id == checkname).FirstOrDefault();
+            if (updatedflight == null)
+            {
+                return Ok("Party Not Exits");
+            }
             partymst data1 = new partymst();
             updatedflight.party_id = number.party_id;
             updatedflight.party_name = number.party_name;
@@ -167,6 +171,15 @@ namespace DiamondAccountWeb.Controllers
 
                 return Ok(token11.ToString());
             }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

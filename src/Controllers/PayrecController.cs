@@ -32,7 +32,7 @@ namespace DiamondAccountWeb.Controllers
                 {
                     if (o == "F")
                     {
-                        List<purchase> pbno = db.purchases.Where(z => z.extra == Extra && z.type == Type && z.artical == Artical && z.party_name == Party && z.outstanding_amount >= 1 && z.is_delete == false).ToList();
+                        List<purchase> pbno = db.purchases.Where(z => z.extra == Extra && z.type == Type && z.artical == Artical && z.party_name == Party && z.outstanding_amount > 0 && z.is_delete == false).ToList();
                         if (pbno != null)
                         {
                             return Ok(pbno);
@@ -51,7 +51,7 @@ namespace DiamondAccountWeb.Controllers
                 {
                     if (o == "F")
                     {
-                        List<sell> sbno = db.sells.Where(z => z.extra == Extra && z.type == Type && z.artical == Artical && z.party_name == Party && z.outstanding_amount >= 1 && z.is_delete == false).ToList();
+                        List<sell> sbno = db.sells.Where(z => z.extra == Extra && z.type == Type && z.artical == Artical && z.party_name == Party && z.outstanding_amount > 0 && z.is_delete == false).ToList();
                         if (sbno != null)
                         {
                             return Ok(sbno);
@@ -112,16 +112,16 @@ namespace DiamondAccountWeb.Controllers
                 db.SaveChanges();
                 int checkpid = number.p_s_id;
                 int totalid = checkpid;
-                double total = db.paymentreceive_.Where(z => z.p_s_id == totalid).Select(z => z.amount).DefaultIfEmpty(0).Sum();
+                double total = db.paymentreceive_.Where(z => z.p_s_id == totalid && z.tmode == "sell").Select(z => z.amount).DefaultIfEmpty(0).Sum();
                 sell tbsell = db.sells.Where(z => z.s_id == totalid).FirstOrDefault();
                 tbsell.receive_amount = total;
                 db.Entry(tbsell).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
                 tradinguchina tradingobj = new tradinguchina();
                 subsell checkp_id = db.subsells.Where(z => z.s_id == totalid).FirstOrDefault();
-                purchase pbno = db.purchases.Where(z => z.p_id == checkp_id.p_id).FirstOrDefault();
+                purchase pbno = checkp_id == null ? null : db.purchases.Where(z => z.p_id == checkp_id.p_id).FirstOrDefault();
                 double sellDifferntAmount = db.sells.Where(z => z.s_id == totalid).Select(z => z.sell_differnt_amount).FirstOrDefault();
-                if (number.outstandingamount <= 3000)
+                if (number.outstandingamount <= 3000 && checkp_id != null)
                 {
                     if (number.type == "t" && sellDifferntAmount < 0)
                     {
@@ -284,7 +284,7 @@ namespace DiamondAccountWeb.Controllers
                 db.SaveChanges();
                 int checkpid = number.p_s_id;
                 int totalid = checkpid;
-                double total = db.paymentreceive_.Where(z => z.p_s_id == totalid).Select(z => z.amount).DefaultIfEmpty(0).Sum();
+                double total = db.paymentreceive_.Where(z => z.p_s_id == totalid && z.tmode == "buy").Select(z => z.amount).DefaultIfEmpty(0).Sum();
                 purchase tbp = db.purchases.Where(z => z.p_id == totalid).FirstOrDefault();
                 tbp.receive_amount = total;
                 db.Entry(tbp).State = System.Data.Entity.EntityState.Modified;
@@ -300,7 +300,7 @@ namespace DiamondAccountWeb.Controllers
         {
             int id = number.delete_data_id;
             int recId = number.record_id;
-            paymentreceive_ rec = db.paymentreceive_.Where(z => z.p_s_id == id).FirstOrDefault();
+            paymentreceive_ rec = db.paymentreceive_.Where(z => z.p_s_id == id && z.id == recId).FirstOrDefault();
             paymentreceive_ p2 = db.paymentreceive_.Where(z => z.id == recId).FirstOrDefault();
             db.Entry(p2).State = System.Data.Entity.EntityState.Deleted;
             db.SaveChanges();
@@ -309,7 +309,7 @@ namespace DiamondAccountWeb.Controllers
             if (rec.tmode == "buy")
             {
                 purchase tb = db.purchases.Where(z => z.p_id == id).FirstOrDefault();
-                double total = db.paymentreceive_.Where(z => z.p_s_id == id).Select(z => z.amount).DefaultIfEmpty(0).Sum();
+                double total = db.paymentreceive_.Where(z => z.p_s_id == id && z.tmode == "buy").Select(z => z.amount).DefaultIfEmpty(0).Sum();
                 tb.receive_amount = total;
                 tb.outstanding_amount = tb.final_amount - total;
                 db.Entry(tb).State = System.Data.Entity.EntityState.Modified;
@@ -318,7 +318,7 @@ namespace DiamondAccountWeb.Controllers
             if (rec.tmode == "sell")
             {
                 sell tb = db.sells.Where(z => z.s_id == id).FirstOrDefault();
-                double total = db.paymentreceive_.Where(z => z.p_s_id == id).Select(z => z.amount).DefaultIfEmpty(0).Sum();
+                double total = db.paymentreceive_.Where(z => z.p_s_id == id && z.tmode == "sell").Select(z => z.amount).DefaultIfEmpty(0).Sum();
                 tb.receive_amount = total;
                 tb.outstanding_amount = tb.final_amount - total;
                 db.Entry(tb).State = System.Data.Entity.EntityState.Modified;
@@ -349,6 +349,7 @@ namespace DiamondAccountWeb.Controllers
         }
 
         [HttpGet]
+        [DiamondAccountWeb.Authorize]
         [EnableCors(origins: "*", headers: "*", methods: "*")]
         public IHttpActionResult alldelete()
         {
@@ -359,6 +360,15 @@ namespace DiamondAccountWeb.Controllers
                 db.SaveChanges();
             }
             return Ok();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

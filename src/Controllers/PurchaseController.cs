@@ -38,6 +38,7 @@ namespace DiamondAccountWeb.Controllers
         [HttpPost, EnableCors(origins: "*", headers: "*", methods: "*")]
         public IHttpActionResult Add(dynamic number)
         {
+            var transaction = db.Database.BeginTransaction();
             try
             {
                 var items = number.data;
@@ -89,11 +90,13 @@ namespace DiamondAccountWeb.Controllers
                 };
                 db.purchases.Add(purch_data);
                 db.SaveChanges();
+                transaction.Commit();
 
                 return Ok("Record Add Successfully");
             }
             catch (Exception es)
             {
+                transaction.Rollback();
 
                 return BadRequest(es.Message);
             }
@@ -123,6 +126,7 @@ namespace DiamondAccountWeb.Controllers
         [HttpPost, EnableCors(origins: "*", headers: "*", methods: "*")]
         public IHttpActionResult Update(dynamic number)
         {
+            var transaction = db.Database.BeginTransaction();
             try
             {
                 // update Start Puchase LOT
@@ -130,8 +134,7 @@ namespace DiamondAccountWeb.Controllers
                 foreach (var item in items)
                 {
                     int itemid = item.p_id;
-                    subpurchase lotDelete = db.subpurchases.Where(z => z.p_id == itemid).FirstOrDefault();
-                    if (lotDelete != null)
+                    foreach (subpurchase lotDelete in db.subpurchases.Where(z => z.p_id == itemid).ToList())
                     {
                         db.Entry(lotDelete).State = EntityState.Deleted;
                         db.SaveChanges();
@@ -183,10 +186,12 @@ namespace DiamondAccountWeb.Controllers
                 record2.remark = purchase_item.remark;
                 db.Entry(record2).State = EntityState.Modified;
                 db.SaveChanges();
+                transaction.Commit();
                 return Ok("Record Update Succesfully");
             }
             catch (Exception es)
             {
+                transaction.Rollback();
 
                 return BadRequest(es.Message);
             }
@@ -255,6 +260,15 @@ namespace DiamondAccountWeb.Controllers
             Guid gd = Guid.NewGuid(); 
 
             return Ok(gd.ToString());
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

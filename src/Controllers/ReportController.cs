@@ -26,6 +26,7 @@ namespace DiamondAccountWeb.Controllers
             DateTime Fromdate = number.fromdate;
             DateTime todate = number.todate;
             List<temptbl> listt = new List<temptbl>();
+            db.Database.ExecuteSqlCommand("DELETE FROM temptbl");
 
             if (k == "buy")
             {
@@ -47,9 +48,10 @@ namespace DiamondAccountWeb.Controllers
                             temp.dueday = days;
                             db.temptbls.Add(temp);
                             db.SaveChanges();
+                            listt.Add(temp);
                         }
                     }
-                    var c = db.temptbls.ToList();
+                    var c = listt;
                     return Ok(c);
                 }
                 else
@@ -70,9 +72,10 @@ namespace DiamondAccountWeb.Controllers
                             temp.dueday = days;
                             db.temptbls.Add(temp);
                             db.SaveChanges();
+                            listt.Add(temp);
                         }
                     }
-                    var c = db.temptbls.ToList();
+                    var c = listt;
                     return Ok(c);
                 }
             }
@@ -383,6 +386,15 @@ namespace DiamondAccountWeb.Controllers
                 }
             }
             return Ok();
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

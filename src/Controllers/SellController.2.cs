@@ -16,6 +16,7 @@ namespace DiamondAccountWeb.Controllers
         [EnableCorsAttribute("*", "*", "*")]
         public IHttpActionResult Add(dynamic number)
         {
+            var transaction = db.Database.BeginTransaction();
             try
             {
                 var data = number.data;
@@ -114,12 +115,14 @@ namespace DiamondAccountWeb.Controllers
 
 
                 db.SaveChanges();
+                transaction.Commit();
                 return Ok("Record Add Successfully");
             }
 
 
             catch (Exception EX)
             {
+                transaction.Rollback();
                 return (BadRequest(EX.Message));
             }
         }

@@ -15,14 +15,14 @@ namespace DiamondAccountWeb.Controllers
         [EnableCors(origins: "*", headers: "*", methods: "*")]
         public IHttpActionResult Update(dynamic number)
         {
+            var transaction = db.Database.BeginTransaction();
             try
             {
                 dynamic lot = number.lot_data;
                 foreach (dynamic item in lot)
                 {
                     int itemid = item.s_id;
-                    subsell acc = db.subsells.Where(z => z.s_id == itemid).FirstOrDefault();
-                    if (acc != null)
+                    foreach (subsell acc in db.subsells.Where(z => z.s_id == itemid).ToList())
                     {
                         db.Entry(acc).State = System.Data.Entity.EntityState.Deleted;
                         db.SaveChanges();
@@ -60,6 +60,8 @@ namespace DiamondAccountWeb.Controllers
                     @sell_data = number.sell_data
                 };
                 sell sell = db.sells.Where(z => z.s_id == purid).FirstOrDefault();
+                double oldadd = sell.add_carat;
+                double oldless = sell.less_carat;
                 sell.invoice_no = sell_data1.sell_data.invoice_no;
                 sell.extra = sell_data1.sell_data.extra;
                 sell.type = sell_data1.sell_data.type;
@@ -90,7 +92,7 @@ namespace DiamondAccountWeb.Controllers
                 db.Entry(sell).State = System.Data.Entity.EntityState.Modified;
 
                 purchase purchase = db.purchases.Where(z => z.p_id == 72).FirstOrDefault();
-                double cat = purchase.total_carat + less - add;
+                double cat = purchase.total_carat - oldless + oldadd + less - add;
                 purchase.total_carat = cat;
                 db.Entry(purchase).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
@@ -103,10 +105,12 @@ namespace DiamondAccountWeb.Controllers
                 db.Entry(losstock).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
                 db.SaveChanges();
+                transaction.Commit();
                 return Ok("Record Update Succesfully");
             }
             catch (Exception e)
             {
+                transaction.Rollback();
                 return BadRequest(e.Message);
             }
         }

@@ -70,5 +70,14 @@ namespace DiamondAccountWeb.Controllers
             }
             else { return Ok("ivoice use in Transaction"); }
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 }

@@ -32,5 +32,14 @@ namespace DiamondAccountWeb.Controllers
                 return Ok("Sorry");
             }
         }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 }

@@ -211,5 +211,13 @@ namespace DiamondAccountWeb.Controllers
 
 
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 }

@@ -26,6 +26,7 @@ namespace DiamondAccountWeb.Controllers
         }
 
         [HttpPost]
+        [DiamondAccountWeb.Authorize]
         [EnableCors(origins: "*", headers: "*", methods: "*")]
         public IHttpActionResult Add(dynamic number)
         {
@@ -45,6 +46,7 @@ namespace DiamondAccountWeb.Controllers
         }
 
         [HttpPost]
+        [DiamondAccountWeb.Authorize]
         [EnableCors(origins: "*", headers: "*", methods: "*")]
         public IHttpActionResult Delete(dynamic number)
         {
@@ -55,6 +57,10 @@ namespace DiamondAccountWeb.Controllers
             if (dtl == null)
             {
                 var getdata = db.uchinas.Where(z => z.u_id == a).FirstOrDefault();
+                if (getdata == null)
+                {
+                    return Ok("Id not Exits");
+                }
                 db.Entry(getdata).State = System.Data.Entity.EntityState.Deleted;
                 db.SaveChanges();
             }
@@ -64,6 +70,15 @@ namespace DiamondAccountWeb.Controllers
             }
 
             return Ok("Record Delete");
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }
