@@ -45,7 +45,7 @@ namespace DiamondAccountWeb.Controllers
 
                     db.subsells.Add(subsell);
                     db.SaveChanges();
-                    int subpid = (int)i.sub_p_id;
+                    int subpid = i.sub_p_id;
 
 
 
@@ -55,8 +55,8 @@ namespace DiamondAccountWeb.Controllers
                     db.SaveChanges();
                 }
 
-                double a = number.add_carat;
-                double b = number.less_carat;
+                double add = number.add_carat;
+                double less = number.less_carat;
 
                 sell sell = new sell();
 
@@ -98,8 +98,7 @@ namespace DiamondAccountWeb.Controllers
                 db.sells.Add(sell);
 
                 var purchase = db.purchases.Where(z => z.p_id == 72).FirstOrDefault();
-                double total_carat = (double)purchase.total_carat + b - a;
-                purchase.total_carat = total_carat;
+                purchase.total_carat = purchase.total_carat + less - add;
                 db.Entry(purchase).State = System.Data.Entity.EntityState.Modified;
 
                 db.SaveChanges();

@@ -19,9 +19,7 @@ namespace DiamondAccountWeb.Controllers
         {
             try
             {
-                dynamic data = number;
-                dynamic temp = data.id;
-                int subid = temp;
+                int subid = number.id;
 
                 //remove lot from sell
                 subsell ss = db.subsells.Where(z => z.sub_p_id == subid).FirstOrDefault();
@@ -47,11 +45,9 @@ namespace DiamondAccountWeb.Controllers
         [EnableCors(origins: "*", headers: "*", methods: "*")]
         public IHttpActionResult Delete(dynamic number)
         {
-            dynamic data = number;
-            dynamic temp = data.delete_data_id;
-            int id = temp;
-            paymentreceive_ vd = db.paymentreceive_.Where(z => z.p_s_id == id && z.tmode == "sell").FirstOrDefault();
-            if (vd == null)
+            int id = number.delete_data_id;
+            paymentreceive_ pay_receive = db.paymentreceive_.Where(z => z.p_s_id == id && z.tmode == "sell").FirstOrDefault();
+            if (pay_receive == null)
             {
                 var sell = db.sells.Where(z => z.s_id == id).FirstOrDefault();
                 sell.is_delete = true;

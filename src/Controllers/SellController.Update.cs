@@ -18,8 +18,8 @@ namespace DiamondAccountWeb.Controllers
             var transaction = db.Database.BeginTransaction();
             try
             {
-                dynamic lot = number.lot_data;
-                foreach (dynamic item in lot)
+                dynamic lot_data = number.lot_data;
+                foreach (dynamic item in lot_data)
                 {
                     int itemid = item.s_id;
                     foreach (subsell acc in db.subsells.Where(z => z.s_id == itemid).ToList())
@@ -28,7 +28,6 @@ namespace DiamondAccountWeb.Controllers
                         db.SaveChanges();
                     }
                 }
-                dynamic lot_data= number.lot_data;
                 foreach (dynamic item in lot_data)
                 {
                     subsell row = new subsell();
@@ -51,58 +50,53 @@ namespace DiamondAccountWeb.Controllers
                     db.subsells.Add(row);
                     db.SaveChanges();
                 }
-                int purid = number.id;
+                int sellid = number.id;
                 dynamic sell_data = number.sell_data;
                 double add = sell_data.add_carat;
                 double less = sell_data.less_carat;
-                dynamic sell_data1 = new
-                {
-                    @sell_data = number.sell_data
-                };
-                sell sell = db.sells.Where(z => z.s_id == purid).FirstOrDefault();
+                sell sell = db.sells.Where(z => z.s_id == sellid).FirstOrDefault();
                 double oldadd = sell.add_carat;
                 double oldless = sell.less_carat;
-                sell.invoice_no = sell_data1.sell_data.invoice_no;
-                sell.extra = sell_data1.sell_data.extra;
-                sell.type = sell_data1.sell_data.type;
-                sell.artical = sell_data1.sell_data.artical;
-                sell.party_name = sell_data1.sell_data.party_name;
-                sell.invoice_date = sell_data1.sell_data.invoice_date;
-                sell.terms = sell_data1.sell_data.terms;
-                sell.due_date = sell_data1.sell_data.due_date;
-                sell.total_carat = sell_data1.sell_data.total_carat;
-                sell.total_amount = sell_data1.sell_data.total_amount;
-                sell.plus = sell_data1.sell_data.plus;
-                sell.minus = sell_data1.sell_data.minus;
-                sell.final_amount = sell_data1.sell_data.final_amount;
-                sell.receive_amount = sell_data1.sell_data.receive_amount;
-                sell.outstanding_amount = sell_data1.sell_data.outstanding_amount;
-                sell.is_delete = sell_data1.sell_data.is_delete;
-                sell.remark = sell_data1.sell_data.remark;
-                sell.vai_1 = sell_data1.sell_data.vai_1;
-                sell.vai_1_amount = sell_data1.sell_data.vai_1_amount;
-                sell.vai_2 = sell_data1.sell_data.vai_2;
-                sell.vai_2_amount = sell_data1.sell_data.vai_2_amount;
-                sell.vai_3 = sell_data1.sell_data.vai_3;
-                sell.vai_3_amount = sell_data1.sell_data.vai_3_amount;
-                sell.vai_4 = sell_data1.sell_data.vai_4;
-                sell.vai_4_amount = sell_data1.sell_data.vai_4_amount;
-                sell.add_carat = sell_data1.sell_data.add_carat;
+                sell.invoice_no = sell_data.invoice_no;
+                sell.extra = sell_data.extra;
+                sell.type = sell_data.type;
+                sell.artical = sell_data.artical;
+                sell.party_name = sell_data.party_name;
+                sell.invoice_date = sell_data.invoice_date;
+                sell.terms = sell_data.terms;
+                sell.due_date = sell_data.due_date;
+                sell.total_carat = sell_data.total_carat;
+                sell.total_amount = sell_data.total_amount;
+                sell.plus = sell_data.plus;
+                sell.minus = sell_data.minus;
+                sell.final_amount = sell_data.final_amount;
+                sell.receive_amount = sell_data.receive_amount;
+                sell.outstanding_amount = sell_data.outstanding_amount;
+                sell.is_delete = sell_data.is_delete;
+                sell.remark = sell_data.remark;
+                sell.vai_1 = sell_data.vai_1;
+                sell.vai_1_amount = sell_data.vai_1_amount;
+                sell.vai_2 = sell_data.vai_2;
+                sell.vai_2_amount = sell_data.vai_2_amount;
+                sell.vai_3 = sell_data.vai_3;
+                sell.vai_3_amount = sell_data.vai_3_amount;
+                sell.vai_4 = sell_data.vai_4;
+                sell.vai_4_amount = sell_data.vai_4_amount;
+                sell.add_carat = sell_data.add_carat;
                 sell.less_carat = less;
                 db.Entry(sell).State = System.Data.Entity.EntityState.Modified;
 
                 purchase purchase = db.purchases.Where(z => z.p_id == 72).FirstOrDefault();
-                double cat = purchase.total_carat - oldless + oldadd + less - add;
-                purchase.total_carat = cat;
+                purchase.total_carat = purchase.total_carat - oldless + oldadd + less - add;
                 db.Entry(purchase).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
 
-                stockloss losstock = db.stocklosses.Where(z => z.s_id == purid).FirstOrDefault();
-                losstock.Invoice_no = sell.invoice_no;
-                losstock.party_name = sell.party_name;
-                losstock.add_carat = add;
-                losstock.less_carat = less;
-                db.Entry(losstock).State = System.Data.Entity.EntityState.Modified;
+                stockloss stockloss = db.stocklosses.Where(z => z.s_id == sellid).FirstOrDefault();
+                stockloss.Invoice_no = sell.invoice_no;
+                stockloss.party_name = sell.party_name;
+                stockloss.add_carat = add;
+                stockloss.less_carat = less;
+                db.Entry(stockloss).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
                 db.SaveChanges();
                 transaction.Commit();
