@@ -46,15 +46,15 @@ namespace DiamondAccountWeb.Controllers
         {
             partymst lastdataid = new partymst();
 
-            int kk1 = (from z in db.partymsts select z.party_id).DefaultIfEmpty(0).Max();
+            int lastid = (from z in db.partymsts select z.party_id).DefaultIfEmpty(0).Max();
 
-            if (kk1 == 0)
+            if (lastid == 0)
             {
                 lastdataid.party_id = 1;
             }
             else
             {
-                lastdataid.party_id = kk1 + 1;
+                lastdataid.party_id = lastid + 1;
             }
             return Ok(lastdataid);
         }
@@ -64,19 +64,17 @@ namespace DiamondAccountWeb.Controllers
         {
             try
             {
-                var Ss = number;
-                var party = number.party_name;
-                string partyselect = party;
+                string partyselect = number.party_name;
                 partymst name = db.partymsts.Where(z => z.party_name == partyselect).FirstOrDefault();
                 if (name == null)
                 {
-                    partymst P1 = new partymst()
+                    partymst party = new partymst()
                     {
-                        party_name = Ss.party_name,
-                        party_type = Ss.party_type,
-                        is_delete = Ss.is_delete
+                        party_name = number.party_name,
+                        party_type = number.party_type,
+                        is_delete = number.is_delete
                     };
-                    db.partymsts.Add(P1);
+                    db.partymsts.Add(party);
                     db.SaveChanges();
                     return Ok("Party Add Successfully");
                 }
@@ -107,18 +105,17 @@ namespace DiamondAccountWeb.Controllers
         [EnableCors(origins: "*", headers: "*", methods: "*")]
         public IHttpActionResult Update(dynamic number)
         {
-            int checkname = number.party_id;
-            partymst updatedflight = db.partymsts.Where(z => z.party_id == checkname).FirstOrDefault();
-            if (updatedflight == null)
+            int partyid = number.party_id;
+            partymst party = db.partymsts.Where(z => z.party_id == partyid).FirstOrDefault();
+            if (party == null)
             {
                 return Ok("Party Not Exits");
             }
-            partymst data1 = new partymst();
-            updatedflight.party_id = number.party_id;
-            updatedflight.party_name = number.party_name;
-            updatedflight.party_type = number.party_type;
+            party.party_id = number.party_id;
+            party.party_name = number.party_name;
+            party.party_type = number.party_type;
 
-            db.Entry(updatedflight).State = System.Data.Entity.EntityState.Modified;
+            db.Entry(party).State = System.Data.Entity.EntityState.Modified;
             db.SaveChanges();
             return Ok("Record Upadte");
 
@@ -166,11 +163,9 @@ namespace DiamondAccountWeb.Controllers
         [HttpGet]
         public IHttpActionResult Gettoken()
         {
-            {
-                var token11 = Guid.NewGuid();
+            var token = Guid.NewGuid();
 
-                return Ok(token11.ToString());
-            }
+            return Ok(token.ToString());
         }
 
         protected override void Dispose(bool disposing)

@@ -65,27 +65,26 @@ namespace DiamondAccountWeb.Controllers
                     db.SaveChanges();
                 }
 
-                dynamic record = number;
                 purchase purch_data = new purchase()
                 {
-                    p_id = record.p_id,
-                    invoice_no = record.invoice_no,
-                    extra = record.extra,
-                    type = record.type,
-                    artical = record.artical,
-                    party_name = record.party_name,
-                    invoice_date = record.invoice_date,
-                    terms = record.terms,
-                    due_date = record.due_date,
-                    total_carat = record.total_carat,
-                    total_amount = record.total_amount,
-                    plus = record.plus,
-                    minus = record.minus,
-                    final_amount = record.final_amount,
-                    receive_amount = record.receive_amount,
-                    outstanding_amount = record.outstanding_amount,
-                    is_delete = record.is_delete,
-                    remark = record.remark,
+                    p_id = number.p_id,
+                    invoice_no = number.invoice_no,
+                    extra = number.extra,
+                    type = number.type,
+                    artical = number.artical,
+                    party_name = number.party_name,
+                    invoice_date = number.invoice_date,
+                    terms = number.terms,
+                    due_date = number.due_date,
+                    total_carat = number.total_carat,
+                    total_amount = number.total_amount,
+                    plus = number.plus,
+                    minus = number.minus,
+                    final_amount = number.final_amount,
+                    receive_amount = number.receive_amount,
+                    outstanding_amount = number.outstanding_amount,
+                    is_delete = number.is_delete,
+                    remark = number.remark,
                     Is_stock = false
                 };
                 db.purchases.Add(purch_data);
@@ -140,8 +139,7 @@ namespace DiamondAccountWeb.Controllers
                         db.SaveChanges();
                     }
                 }
-                var records = number.lot_data;
-                foreach (var record in records)
+                foreach (var record in items)
                 {
                     subpurchase purchase_data = new subpurchase()
                     {
@@ -165,26 +163,26 @@ namespace DiamondAccountWeb.Controllers
                 // update end purchase lit
                 int id = number.id;
                 var purchase_item = number.purchase_data;
-                purchase record2 = db.purchases.Where(z => z.p_id == id).FirstOrDefault();
+                purchase purchase = db.purchases.Where(z => z.p_id == id).FirstOrDefault();
                 //invoice
-                record2.invoice_no = purchase_item.invoice_no;
-                record2.extra = purchase_item.extra;
-                record2.type = purchase_item.type;
-                record2.artical = purchase_item.artical;
-                record2.party_name = purchase_item.party_name;
-                record2.invoice_date = purchase_item.invoice_date;
-                record2.terms = purchase_item.terms;
-                record2.due_date = purchase_item.due_date;
-                record2.total_carat = purchase_item.total_carat;
-                record2.total_amount = purchase_item.total_amount;
-                record2.plus = purchase_item.plus;
-                record2.minus = purchase_item.minus;
-                record2.final_amount = purchase_item.final_amount;
-                record2.receive_amount = purchase_item.receive_amount;
-                record2.outstanding_amount = purchase_item.outstanding_amount;
-                record2.is_delete = purchase_item.is_delete;
-                record2.remark = purchase_item.remark;
-                db.Entry(record2).State = EntityState.Modified;
+                purchase.invoice_no = purchase_item.invoice_no;
+                purchase.extra = purchase_item.extra;
+                purchase.type = purchase_item.type;
+                purchase.artical = purchase_item.artical;
+                purchase.party_name = purchase_item.party_name;
+                purchase.invoice_date = purchase_item.invoice_date;
+                purchase.terms = purchase_item.terms;
+                purchase.due_date = purchase_item.due_date;
+                purchase.total_carat = purchase_item.total_carat;
+                purchase.total_amount = purchase_item.total_amount;
+                purchase.plus = purchase_item.plus;
+                purchase.minus = purchase_item.minus;
+                purchase.final_amount = purchase_item.final_amount;
+                purchase.receive_amount = purchase_item.receive_amount;
+                purchase.outstanding_amount = purchase_item.outstanding_amount;
+                purchase.is_delete = purchase_item.is_delete;
+                purchase.remark = purchase_item.remark;
+                db.Entry(purchase).State = EntityState.Modified;
                 db.SaveChanges();
                 transaction.Commit();
                 return Ok("Record Update Succesfully");
@@ -201,9 +199,9 @@ namespace DiamondAccountWeb.Controllers
         public IHttpActionResult Delete(dynamic number)
         {
             int id = number.delete_data_id;
-            subsell ch = db.subsells.Where(z => z.p_id == id).FirstOrDefault();
+            subsell listsub = db.subsells.Where(z => z.p_id == id).FirstOrDefault();
             paymentreceive_ pay_receive = db.paymentreceive_.Where(z => z.p_s_id == id && z.tmode == "buy").FirstOrDefault();
-            if (ch == null && pay_receive == null)
+            if (listsub == null && pay_receive == null)
             {
                 purchase record = db.purchases.Where(z => z.p_id == id).FirstOrDefault();
                 record.is_delete = true;
@@ -241,15 +239,15 @@ namespace DiamondAccountWeb.Controllers
             {
                 pur.p_id = max + 1;
             }
-            var max1 = db.subpurchases.Where(z => z.p_id == pur.p_id).Select(z => z.lot_id).DefaultIfEmpty(0).Max();
+            var maxlot = db.subpurchases.Where(z => z.p_id == pur.p_id).Select(z => z.lot_id).DefaultIfEmpty(0).Max();
             subpurchase subpur = new subpurchase();
-            if (max1 == 0)
+            if (maxlot == 0)
             {
                 subpur.lot_id = 1;
             }
             else
             {
-                subpur.lot_id = max1 + 1;
+                subpur.lot_id = maxlot + 1;
             }
             return Json(new { partyname = partyname, max = pur.p_id, max1 = subpur.lot_id });
             }

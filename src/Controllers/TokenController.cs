@@ -23,8 +23,6 @@ namespace DiamondAccountWeb.Controllers
             // "Sorry", to tell them apart.
             if (data.secredid == id)
             {
-                Guid g;
-                g = Guid.NewGuid();
                 return Ok("Valid");
             }
             else
