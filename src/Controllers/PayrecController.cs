@@ -25,12 +25,12 @@ namespace DiamondAccountWeb.Controllers
                 String Extra = number.extra;
                 String Type = number.type;
                 String Artical = number.artical;
-                String k = number.transition;
+                String transition = number.transition;
                 String Party = number.party_name;
-                String o = number.out_zero;
-                if (k == "buy")
+                String outZero = number.out_zero;
+                if (transition == "buy")
                 {
-                    if (o == "F")
+                    if (outZero == "F")
                     {
                         List<purchase> pbno = db.purchases.Where(z => z.extra == Extra && z.type == Type && z.artical == Artical && z.party_name == Party && z.outstanding_amount > 0 && z.is_delete == false).ToList();
                         if (pbno != null)
@@ -47,9 +47,9 @@ namespace DiamondAccountWeb.Controllers
                         }
                     }
                 }
-                if (k == "sell")
+                if (transition == "sell")
                 {
-                    if (o == "F")
+                    if (outZero == "F")
                     {
                         List<sell> sbno = db.sells.Where(z => z.extra == Extra && z.type == Type && z.artical == Artical && z.party_name == Party && z.outstanding_amount > 0 && z.is_delete == false).ToList();
                         if (sbno != null)
@@ -88,40 +88,38 @@ namespace DiamondAccountWeb.Controllers
         [EnableCors(origins: "*", headers: "*", methods: "*")]
         public IHttpActionResult Add(dynamic number)
         {
-            paymentreceive_ p1 = new paymentreceive_();
-            p1.extra = number.extra;
-            p1.type = number.type;
-            p1.artical = number.artical;
-            p1.transctiontype = number.transctiontype;
-            p1.partyname = number.partyname;
-            p1.p_s_id = number.p_s_id;
-            p1.tdate = number.tdate;
-            p1.bankname = number.bankname;
-            p1.amount = number.amount;
-            p1.carat = number.carat;
-            p1.invoice_amount = number.invoice_amount;
-            p1.tmode = number.tmode;
-            db.paymentreceive_.Add(p1);
+            paymentreceive_ payment = new paymentreceive_();
+            payment.extra = number.extra;
+            payment.type = number.type;
+            payment.artical = number.artical;
+            payment.transctiontype = number.transctiontype;
+            payment.partyname = number.partyname;
+            payment.p_s_id = number.p_s_id;
+            payment.tdate = number.tdate;
+            payment.bankname = number.bankname;
+            payment.amount = number.amount;
+            payment.carat = number.carat;
+            payment.invoice_amount = number.invoice_amount;
+            payment.tmode = number.tmode;
+            db.paymentreceive_.Add(payment);
             if (number.tmode == "sell")
             {
-                var newsell = number.outstandingamount;
                 int pset = number.p_s_id;
                 sell pref = db.sells.Where(z => z.s_id == pset).FirstOrDefault();
                 pref.outstanding_amount = number.outstandingamount;
                 db.Entry(pref).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
-                int checkpid = number.p_s_id;
-                int totalid = checkpid;
+                int totalid = number.p_s_id;
                 double total = db.paymentreceive_.Where(z => z.p_s_id == totalid && z.tmode == "sell").Select(z => z.amount).DefaultIfEmpty(0).Sum();
                 sell tbsell = db.sells.Where(z => z.s_id == totalid).FirstOrDefault();
                 tbsell.receive_amount = total;
                 db.Entry(tbsell).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
                 tradinguchina tradingobj = new tradinguchina();
-                subsell checkp_id = db.subsells.Where(z => z.s_id == totalid).FirstOrDefault();
-                purchase pbno = checkp_id == null ? null : db.purchases.Where(z => z.p_id == checkp_id.p_id).FirstOrDefault();
+                subsell soldlot = db.subsells.Where(z => z.s_id == totalid).FirstOrDefault();
+                purchase pbno = soldlot == null ? null : db.purchases.Where(z => z.p_id == soldlot.p_id).FirstOrDefault();
                 double sellDifferntAmount = db.sells.Where(z => z.s_id == totalid).Select(z => z.sell_differnt_amount).FirstOrDefault();
-                if (number.outstandingamount <= 3000 && checkp_id != null)
+                if (number.outstandingamount <= 3000 && soldlot != null)
                 {
                     if (number.type == "t" && sellDifferntAmount < 0)
                     {
@@ -129,7 +127,7 @@ namespace DiamondAccountWeb.Controllers
                         tradingobj.invoice_no = pbno.invoice_no;
                         tradingobj.artical = pbno.artical;
                         tradingobj.invoice_date = pbno.invoice_date;
-                        tradingobj.s_id = checkp_id.s_id;
+                        tradingobj.s_id = soldlot.s_id;
                         tradingobj.sell_differnt_amount = sellDifferntAmount;
                         tradingobj.outstandingamount = sellDifferntAmount;
                         tradingobj.p_id = pbno.p_id;
@@ -146,7 +144,7 @@ namespace DiamondAccountWeb.Controllers
                         tradingobj.invoice_no = pbno.invoice_no;
                         tradingobj.artical = pbno.artical;
                         tradingobj.invoice_date = pbno.invoice_date;
-                        tradingobj.s_id = checkp_id.s_id;
+                        tradingobj.s_id = soldlot.s_id;
                         tradingobj.sell_differnt_amount = sellDifferntAmount;
                         tradingobj.outstandingamount = sellDifferntAmount;
                         tradingobj.p_id = pbno.p_id;
@@ -160,76 +158,76 @@ namespace DiamondAccountWeb.Controllers
 
                     if (number.type == "r")
                     {
-                        viauchina viaobj11 = new viauchina();
-                        viauchina viaobj21 = new viauchina();
-                        viauchina viaobj31 = new viauchina();
-                        viauchina viaobj41 = new viauchina();
+                        viauchina viaobj1 = new viauchina();
+                        viauchina viaobj2 = new viauchina();
+                        viauchina viaobj3 = new viauchina();
+                        viauchina viaobj4 = new viauchina();
                         if (number.vai_1_amount > 0)
                         {
-                            viaobj11.partyname = number.partyname;
-                            viaobj11.invoice_no = pbno.invoice_no;
-                            viaobj11.artical = pbno.artical;
-                            viaobj11.invoice_date = pbno.invoice_date;
-                            viaobj11.s_id = checkp_id.s_id;
-                            viaobj11.sell_differnt_amount = sellDifferntAmount;
-                            viaobj11.outstandingamount = number.vai_1_amount;
-                            viaobj11.vaipartyname = number.vai_1;
-                            viaobj11.viaamount = number.vai_1_amount;
-                            viaobj11.payamount = number.vai_1_amount;
-                            viaobj11.recamount = 0;
-                            viaobj11.transactiontype = "Payment";
-                            db.viauchinas.Add(viaobj11);
+                            viaobj1.partyname = number.partyname;
+                            viaobj1.invoice_no = pbno.invoice_no;
+                            viaobj1.artical = pbno.artical;
+                            viaobj1.invoice_date = pbno.invoice_date;
+                            viaobj1.s_id = soldlot.s_id;
+                            viaobj1.sell_differnt_amount = sellDifferntAmount;
+                            viaobj1.outstandingamount = number.vai_1_amount;
+                            viaobj1.vaipartyname = number.vai_1;
+                            viaobj1.viaamount = number.vai_1_amount;
+                            viaobj1.payamount = number.vai_1_amount;
+                            viaobj1.recamount = 0;
+                            viaobj1.transactiontype = "Payment";
+                            db.viauchinas.Add(viaobj1);
                             db.SaveChanges();
                         }
                         if (number.vai_2_amount > 0)
                         {
-                            viaobj21.partyname = number.partyname;
-                            viaobj21.invoice_no = pbno.invoice_no;
-                            viaobj21.artical = pbno.artical;
-                            viaobj21.invoice_date = pbno.invoice_date;
-                            viaobj21.s_id = checkp_id.s_id;
-                            viaobj21.sell_differnt_amount = sellDifferntAmount;
-                            viaobj21.outstandingamount = number.vai_2_amount;
-                            viaobj21.vaipartyname = number.vai_2;
-                            viaobj21.viaamount = number.vai_2_amount;
-                            viaobj21.payamount = number.vai_2_amount;
-                            viaobj21.recamount = 0;
-                            viaobj21.transactiontype = "Payment";
-                            db.viauchinas.Add(viaobj21);
+                            viaobj2.partyname = number.partyname;
+                            viaobj2.invoice_no = pbno.invoice_no;
+                            viaobj2.artical = pbno.artical;
+                            viaobj2.invoice_date = pbno.invoice_date;
+                            viaobj2.s_id = soldlot.s_id;
+                            viaobj2.sell_differnt_amount = sellDifferntAmount;
+                            viaobj2.outstandingamount = number.vai_2_amount;
+                            viaobj2.vaipartyname = number.vai_2;
+                            viaobj2.viaamount = number.vai_2_amount;
+                            viaobj2.payamount = number.vai_2_amount;
+                            viaobj2.recamount = 0;
+                            viaobj2.transactiontype = "Payment";
+                            db.viauchinas.Add(viaobj2);
                             db.SaveChanges();
                         }
                         if (number.vai_3_amount > 0)
                         {
-                            viaobj31.partyname = number.partyname;
-                            viaobj31.invoice_no = pbno.invoice_no;
-                            viaobj31.artical = pbno.artical;
-                            viaobj31.invoice_date = pbno.invoice_date;
-                            viaobj31.s_id = checkp_id.s_id;
-                            viaobj31.sell_differnt_amount = sellDifferntAmount;
-                            viaobj31.outstandingamount = number.vai_3_amount;
-                            viaobj31.vaipartyname = number.vai_3;
-                            viaobj31.viaamount = number.vai_3_amount;
-                            viaobj31.payamount = number.vai_3_amount;
-                            viaobj31.recamount = 0;
-                            viaobj31.transactiontype = "Payment";
-                            db.viauchinas.Add(viaobj31);
+                            viaobj3.partyname = number.partyname;
+                            viaobj3.invoice_no = pbno.invoice_no;
+                            viaobj3.artical = pbno.artical;
+                            viaobj3.invoice_date = pbno.invoice_date;
+                            viaobj3.s_id = soldlot.s_id;
+                            viaobj3.sell_differnt_amount = sellDifferntAmount;
+                            viaobj3.outstandingamount = number.vai_3_amount;
+                            viaobj3.vaipartyname = number.vai_3;
+                            viaobj3.viaamount = number.vai_3_amount;
+                            viaobj3.payamount = number.vai_3_amount;
+                            viaobj3.recamount = 0;
+                            viaobj3.transactiontype = "Payment";
+                            db.viauchinas.Add(viaobj3);
                             db.SaveChanges();
                         }
                         if (number.vai_4_amount > 0)
                         {
-                            viaobj41.partyname = number.partyname;
-                            viaobj41.invoice_no = pbno.invoice_no;
-                            viaobj41.artical = pbno.artical;
-                            viaobj41.invoice_date = pbno.invoice_date;
-                            viaobj41.s_id = checkp_id.s_id;
-                            viaobj41.sell_differnt_amount = sellDifferntAmount;
-                            viaobj41.outstandingamount = number.vai_4_amount;
-                            viaobj41.vaipartyname = number.vai_4;
-                            viaobj41.viaamount = number.vai_4_amount;
-                            viaobj41.payamount = number.vai_4_amount;
-                            viaobj41.recamount = 0;
-                            viaobj41.transactiontype = "Payment";
-                            db.viauchinas.Add(viaobj41);
+                            viaobj4.partyname = number.partyname;
+                            viaobj4.invoice_no = pbno.invoice_no;
+                            viaobj4.artical = pbno.artical;
+                            viaobj4.invoice_date = pbno.invoice_date;
+                            viaobj4.s_id = soldlot.s_id;
+                            viaobj4.sell_differnt_amount = sellDifferntAmount;
+                            viaobj4.outstandingamount = number.vai_4_amount;
+                            viaobj4.vaipartyname = number.vai_4;
+                            viaobj4.viaamount = number.vai_4_amount;
+                            viaobj4.payamount = number.vai_4_amount;
+                            viaobj4.recamount = 0;
+                            viaobj4.transactiontype = "Payment";
+                            db.viauchinas.Add(viaobj4);
                             db.SaveChanges();
                         }
 
@@ -240,7 +238,7 @@ namespace DiamondAccountWeb.Controllers
                             viaobj.invoice_no = pbno.invoice_no;
                             viaobj.artical = pbno.artical;
                             viaobj.invoice_date = pbno.invoice_date;
-                            viaobj.s_id = checkp_id.s_id;
+                            viaobj.s_id = soldlot.s_id;
                             viaobj.sell_differnt_amount = sellDifferntAmount;
                             viaobj.outstandingamount = sellDifferntAmount;
                             viaobj.viaamount = 0;
@@ -258,7 +256,7 @@ namespace DiamondAccountWeb.Controllers
                             viaobj.invoice_no = pbno.invoice_no;
                             viaobj.artical = pbno.artical;
                             viaobj.invoice_date = pbno.invoice_date;
-                            viaobj.s_id = checkp_id.s_id;
+                            viaobj.s_id = soldlot.s_id;
                             viaobj.sell_differnt_amount = sellDifferntAmount;
                             viaobj.outstandingamount = sellDifferntAmount;
                             viaobj.viaamount = 0;
@@ -282,8 +280,7 @@ namespace DiamondAccountWeb.Controllers
                 prefp.outstanding_amount = number.outstandingamount;
                 db.Entry(prefp).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
-                int checkpid = number.p_s_id;
-                int totalid = checkpid;
+                int totalid = number.p_s_id;
                 double total = db.paymentreceive_.Where(z => z.p_s_id == totalid && z.tmode == "buy").Select(z => z.amount).DefaultIfEmpty(0).Sum();
                 purchase tbp = db.purchases.Where(z => z.p_id == totalid).FirstOrDefault();
                 tbp.receive_amount = total;
@@ -332,12 +329,10 @@ namespace DiamondAccountWeb.Controllers
         [EnableCors(origins: "*", headers: "*", methods: "*")]
         public IHttpActionResult dateshow()
         {
-            DateTime? k = db.purchases.Where(z => z.p_id == 1).Select(z => z.due_date).FirstOrDefault();
-            DateTime ret = (DateTime)k;
-            DateTime jk = ret.Date;
+            DateTime duedate = db.purchases.Where(z => z.p_id == 1).Select(z => z.due_date).FirstOrDefault();
             DateTime today = DateTime.Today.Date;
-            int sd = (int)(jk - today).TotalDays;
-            return Ok(sd);
+            int days = (int)(duedate.Date - today).TotalDays;
+            return Ok(days);
         }
 
         [HttpGet]
