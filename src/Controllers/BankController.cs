@@ -18,10 +18,7 @@ namespace DiamondAccountWeb.Controllers
         [EnableCorsAttribute("*", "*", "*")]
         public IHttpActionResult Selectedbankbalance()
         {
-            bankbalance b = new bankbalance();
-
             ArrayList arList = new ArrayList();
-            ArrayList arList2 = new ArrayList();
 
             var datalist = db.bankbalances.ToList();
 

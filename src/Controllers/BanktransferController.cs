@@ -61,16 +61,15 @@ namespace DiamondAccountWeb.Controllers
         {
             try
             {
-                dynamic i = number;
-                banktransfer se = new banktransfer();
-                se.tdate = i.tdate;
-                se.paybankname = i.paybankname;
-                se.recbankname = i.recbankname;
-                se.payamount = i.payamount;
-                se.recamount = i.recamount;
-                se.remark = i.remark;
+                banktransfer transfer = new banktransfer();
+                transfer.tdate = number.tdate;
+                transfer.paybankname = number.paybankname;
+                transfer.recbankname = number.recbankname;
+                transfer.payamount = number.payamount;
+                transfer.recamount = number.recamount;
+                transfer.remark = number.remark;
 
-                db.banktransfers.Add(se);
+                db.banktransfers.Add(transfer);
                 db.SaveChanges();
 
                 return Ok("Add data Succesfully");
@@ -91,15 +90,13 @@ namespace DiamondAccountWeb.Controllers
         public IHttpActionResult Delete(dynamic number)
         {
 
-            dynamic delete_data_id = number.delete_data_id;
+            int transferid = number.delete_data_id;
+            var transfer = db.banktransfers.Where(z => z.id == transferid).FirstOrDefault();
 
-            int bankid = delete_data_id;
-            var checking = db.banktransfers.Where(z => z.id == bankid).FirstOrDefault();
-
-            if (checking != null)
+            if (transfer != null)
             {
 
-                db.Entry(checking).State = System.Data.Entity.EntityState.Deleted;
+                db.Entry(transfer).State = System.Data.Entity.EntityState.Deleted;
 
                 db.SaveChanges();
                 return Ok("Delete Record Succesfully");

@@ -21,14 +21,14 @@ namespace DiamondAccountWeb.Controllers
             string Extra = number.extra;
             string Type = number.type;
             string Artical = number.artical;
-            string k = number.transaction;
+            string transaction = number.transaction;
             string PartyName = number.partyname;
             DateTime Fromdate = number.fromdate;
             DateTime todate = number.todate;
             List<temptbl> listt = new List<temptbl>();
             db.Database.ExecuteSqlCommand("DELETE FROM temptbl");
 
-            if (k == "buy")
+            if (transaction == "buy")
             {
                 if (PartyName == "all")
                 {
@@ -51,8 +51,7 @@ namespace DiamondAccountWeb.Controllers
                             listt.Add(temp);
                         }
                     }
-                    var c = listt;
-                    return Ok(c);
+                    return Ok(listt);
                 }
                 else
                 {
@@ -75,8 +74,7 @@ namespace DiamondAccountWeb.Controllers
                             listt.Add(temp);
                         }
                     }
-                    var c = listt;
-                    return Ok(c);
+                    return Ok(listt);
                 }
             }
             return Ok();
@@ -90,14 +88,14 @@ namespace DiamondAccountWeb.Controllers
             string Extra = number.extra;
             string Type = number.type;
             string Artical = number.artical;
-            string k = number.transaction;
+            string transaction = number.transaction;
             string PartyName = number.partyname;
             DateTime Fromdate = number.fromdate;
             DateTime todate = number.todate;
             string chbox = number.chbox;
             ArrayList arrayList = new ArrayList();
 
-            if (k == "buy")
+            if (transaction == "buy")
             {
                 if (PartyName == "all")
                 {
@@ -107,7 +105,6 @@ namespace DiamondAccountWeb.Controllers
                         {
                             foreach (var dueitem in db.purchases.Where(z => z.p_id == p).ToList())
                             {
-                                var amt = (db.paymentreceive_.Where(z => z.p_s_id == dueitem.p_id).Select(z => z.amount).DefaultIfEmpty(0).Sum());
                                 int days = (DateTime.Today.Date - dueitem.due_date.Date).Days;
                                 temptbl temp = new temptbl();
                                 temp.id = dueitem.p_id;
@@ -131,7 +128,6 @@ namespace DiamondAccountWeb.Controllers
                         {
                             foreach (var dueitem in db.purchases.Where(z => z.p_id == p).ToList())
                             {
-                                var amt = (db.paymentreceive_.Where(z => z.p_s_id == dueitem.p_id).Select(z => z.amount).DefaultIfEmpty(0).Sum());
                                 int days = (DateTime.Today.Date - dueitem.due_date.Date).Days;
                                 temptbl temp = new temptbl();
                                 temp.id = dueitem.p_id;

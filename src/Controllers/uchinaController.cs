@@ -50,13 +50,13 @@ namespace DiamondAccountWeb.Controllers
         [EnableCors(origins: "*", headers: "*", methods: "*")]
         public IHttpActionResult Delete(dynamic number)
         {
-            int a = number.delete_data_id;
+            int id = number.delete_data_id;
 
-            var dtl = db.uchinapayrecs.Where(z => z.u_id == a).FirstOrDefault();
+            var dtl = db.uchinapayrecs.Where(z => z.u_id == id).FirstOrDefault();
 
             if (dtl == null)
             {
-                var getdata = db.uchinas.Where(z => z.u_id == a).FirstOrDefault();
+                var getdata = db.uchinas.Where(z => z.u_id == id).FirstOrDefault();
                 if (getdata == null)
                 {
                     return Ok("Id not Exits");
