@@ -16,7 +16,6 @@ namespace DiamondAccountWeb.Controllers
         [EnableCors(origins: "*", headers: "*", methods: "*")]
         public IHttpActionResult Getparty(dynamic number)
         {
-            uchinpartyVM uchinpartyVM = new uchinpartyVM();
             string uchinaType = number.alluchinapayrec;
             string transactionType = number.transactiontype;
             List<string> list = db.partymsts.Select(z => z.party_name).ToList();
@@ -28,31 +27,31 @@ namespace DiamondAccountWeb.Controllers
         public IHttpActionResult Getalluchinalist(dynamic number)
         {
             string uchinaType = number.alluchinapayrec;
-            string TrsctionType = number.transactiontype;
+            string transactionType = number.transactiontype;
             string partyName = number.partyname;
 
-            if (uchinaType == "guchina" && TrsctionType == "Receive")
+            if (uchinaType == "guchina" && transactionType == "Receive")
             {
 
-                List<uchina> lll = db.uchinas.Where(z => z.partyname == partyName && z.transactiontype == "Receive" && z.outstanding_amount > 0).ToList();
-                return Ok(lll);
+                List<uchina> list = db.uchinas.Where(z => z.partyname == partyName && z.transactiontype == "Receive" && z.outstanding_amount > 0).ToList();
+                return Ok(list);
             }
-            if (uchinaType == "guchina" && TrsctionType == "Payment")
+            if (uchinaType == "guchina" && transactionType == "Payment")
             {
 
-                List<uchina> lll = db.uchinas.Where(z => z.partyname == partyName && z.transactiontype == "Payment" && z.outstanding_amount > 0).ToList();
+                List<uchina> list = db.uchinas.Where(z => z.partyname == partyName && z.transactiontype == "Payment" && z.outstanding_amount > 0).ToList();
 
-                return Ok(lll);
+                return Ok(list);
 
             }
-            if (uchinaType == "vuchina" && TrsctionType == "Payment")
+            if (uchinaType == "vuchina" && transactionType == "Payment")
             {
 
                 var v = db.viauchinas.Where(z => z.vaipartyname == partyName && z.transactiontype == "Payment" && z.outstandingamount > 0).ToList();
 
                 return Ok(v);
             }
-            if (uchinaType == "vuchina" && TrsctionType == "Receive")
+            if (uchinaType == "vuchina" && transactionType == "Receive")
             {
 
                 var v = db.viauchinas.Where(z => z.vaipartyname == partyName && z.transactiontype == "Receive" && z.outstandingamount > 0).ToList();
@@ -61,7 +60,7 @@ namespace DiamondAccountWeb.Controllers
 
 
             }
-            if (uchinaType == "tuchina" && TrsctionType == "Receive")
+            if (uchinaType == "tuchina" && transactionType == "Receive")
             {
                 var v = db.tradinguchinas.Where(z => z.buypartyname == partyName && z.transactiontype == "Receive" && z.outstandingamount > 0).ToList();
 
@@ -76,7 +75,7 @@ namespace DiamondAccountWeb.Controllers
 
 
             }
-            if (uchinaType == "tuchina" && TrsctionType == "Payment")
+            if (uchinaType == "tuchina" && transactionType == "Payment")
             {
                 var v = db.tradinguchinas.Where(z => z.buypartyname == partyName && z.transactiontype == "Payment" && z.outstandingamount > 0).ToList();
 
@@ -96,9 +95,9 @@ namespace DiamondAccountWeb.Controllers
         {
             int allid = number.all_id;
             string uchinaType = number.alluchinapayrec;
-            List<alluchinapayrec> as1 = db.alluchinapayrecs.Where(z => z.all_id == allid && z.uchina_type == uchinaType).ToList();
+            List<alluchinapayrec> list = db.alluchinapayrecs.Where(z => z.all_id == allid && z.uchina_type == uchinaType).ToList();
            
-            return Ok(as1);
+            return Ok(list);
         }
 
 
@@ -109,17 +108,17 @@ namespace DiamondAccountWeb.Controllers
 
             int allId = number.all_id;
             string uchinaType =number.uchina_type;
-            alluchinapayrec allUrchina = new alluchinapayrec();
+            alluchinapayrec allUchina = new alluchinapayrec();
            
-            allUrchina.partyname = number.partyname;
-            allUrchina.tdate    = number.tdate;
-            allUrchina.transactiontype = number.transactiontype;
-            allUrchina.bankname = number.bankname;
-            allUrchina.amount = number.amount;
-            allUrchina.all_id = number.all_id;
-            allUrchina.uchina_type = number.uchina_type;
+            allUchina.partyname = number.partyname;
+            allUchina.tdate    = number.tdate;
+            allUchina.transactiontype = number.transactiontype;
+            allUchina.bankname = number.bankname;
+            allUchina.amount = number.amount;
+            allUchina.all_id = number.all_id;
+            allUchina.uchina_type = number.uchina_type;
 
-            db.alluchinapayrecs.Add(allUrchina);
+            db.alluchinapayrecs.Add(allUchina);
 
            //for up-date in uchina table
             if (number.uchina_type == "guchina")
@@ -128,9 +127,9 @@ namespace DiamondAccountWeb.Controllers
                 g.outstanding_amount = number.outstandingamount;
                 db.Entry(g).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
-                double SumAmountCode = db.alluchinapayrecs.Where(z =>  z.all_id == allId && z.uchina_type== uchinaType).Select(z => z.amount).DefaultIfEmpty(0.00).Sum();
+                double sumAmount = db.alluchinapayrecs.Where(z =>  z.all_id == allId && z.uchina_type== uchinaType).Select(z => z.amount).DefaultIfEmpty(0.00).Sum();
                 var store = db.uchinas.Where(z => z.u_id == allId).FirstOrDefault();
-                store.receive_amount = SumAmountCode;
+                store.receive_amount = sumAmount;
                 db.Entry(store).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
             }
@@ -147,17 +146,17 @@ namespace DiamondAccountWeb.Controllers
                 t.outstandingamount = number.outstandingamount;
                 db.Entry(t).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
-                double SumAmountCode =  db.alluchinapayrecs.Where(z =>z.all_id == allId && z.uchina_type == uchinaType).Select(z => z.amount).DefaultIfEmpty(0.00).Sum();
+                double sumAmount =  db.alluchinapayrecs.Where(z =>z.all_id == allId && z.uchina_type == uchinaType).Select(z => z.amount).DefaultIfEmpty(0.00).Sum();
                 var store = db.tradinguchinas.Where(z => z.t_id == allId).FirstOrDefault();
                 if (store.transactiontype == "Receive")
                 {
-                    store.payamount = SumAmountCode;
+                    store.payamount = sumAmount;
                     db.Entry(store).State = System.Data.Entity.EntityState.Modified;
                     db.SaveChanges();
                 }
                 else
                 {
-                    store.recamount = SumAmountCode;
+                    store.recamount = sumAmount;
                     db.Entry(store).State = System.Data.Entity.EntityState.Modified;
                     db.SaveChanges();
 
@@ -176,9 +175,9 @@ namespace DiamondAccountWeb.Controllers
                 v.outstandingamount = number.outstandingamount;
                 db.Entry(v).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
-                double SumAmountCode = db.alluchinapayrecs.Where(z =>z.all_id == allId && z.uchina_type== uchinaType).Select(z => z.amount).DefaultIfEmpty(0.00).Sum();
+                double sumAmount = db.alluchinapayrecs.Where(z =>z.all_id == allId && z.uchina_type== uchinaType).Select(z => z.amount).DefaultIfEmpty(0.00).Sum();
                 var store = db.viauchinas.Where(z => z.v_id == allId).FirstOrDefault();
-                store.recamount = SumAmountCode;
+                store.recamount = sumAmount;
                 db.Entry(store).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
             }
@@ -208,9 +207,9 @@ namespace DiamondAccountWeb.Controllers
                 db.SaveChanges();
 
 
-                foreach (var file in db.alluchinapayrecs.Where(z => z.all_id == delete_id && z.uchina_type == uchinaType).ToList())
+                foreach (var payrec in db.alluchinapayrecs.Where(z => z.all_id == delete_id && z.uchina_type == uchinaType).ToList())
                 {
-                    db.Entry(file).State = System.Data.Entity.EntityState.Deleted;
+                    db.Entry(payrec).State = System.Data.Entity.EntityState.Deleted;
                     db.SaveChanges();
                 }
 
@@ -220,13 +219,13 @@ namespace DiamondAccountWeb.Controllers
             {
                 viauchina v = db.viauchinas.Where(z => z.v_id == delete_id).FirstOrDefault();
                 v.recamount = 0.0;
-                v.outstandingamount = (double)v.viaamount.Value;
+                v.outstandingamount = v.viaamount.Value;
                 db.Entry(v).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
 
-                foreach (var file in db.alluchinapayrecs.Where(z =>z.all_id == delete_id && z.uchina_type == uchinaType).ToList())
+                foreach (var payrec in db.alluchinapayrecs.Where(z =>z.all_id == delete_id && z.uchina_type == uchinaType).ToList())
                 {
-                    db.Entry(file).State = System.Data.Entity.EntityState.Deleted;
+                    db.Entry(payrec).State = System.Data.Entity.EntityState.Deleted;
                     db.SaveChanges();
                 }
 
@@ -243,13 +242,13 @@ namespace DiamondAccountWeb.Controllers
                 {
                     t.recamount = 0;
                 }
-                t.outstandingamount = (double)t.sell_differnt_amount;
+                t.outstandingamount = t.sell_differnt_amount;
                 db.Entry(t).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
 
-                foreach (var file in db.alluchinapayrecs.Where(z => z.all_id == delete_id && z.uchina_type == uchinaType).ToList())
+                foreach (var payrec in db.alluchinapayrecs.Where(z => z.all_id == delete_id && z.uchina_type == uchinaType).ToList())
                 {
-                    db.Entry(file).State = System.Data.Entity.EntityState.Deleted;
+                    db.Entry(payrec).State = System.Data.Entity.EntityState.Deleted;
                     db.SaveChanges();
                 }
 

@@ -123,26 +123,26 @@ namespace DiamondAccountWeb.Controllers
         {
 
 
-            uchinapayrec ddata = new uchinapayrec();
+            uchinapayrec payrec = new uchinapayrec();
 
-            ddata.tdate = number.tdate;
+            payrec.tdate = number.tdate;
 
-            ddata.partyname = number.partyname;
+            payrec.partyname = number.partyname;
 
-            ddata.bankname = number.bankname;
+            payrec.bankname = number.bankname;
 
-            ddata.transactiontype = number.transactiontype;
+            payrec.transactiontype = number.transactiontype;
 
-            ddata.amount = number.amount;
+            payrec.amount = number.amount;
 
-            ddata.u_id = number.u_id;
+            payrec.u_id = number.u_id;
 
-            db.uchinapayrecs.Add(ddata);
+            db.uchinapayrecs.Add(payrec);
 
 
-            int psid = number.u_id;
+            int uid = number.u_id;
 
-            uchina puchin = db.uchinas.Where(z => z.u_id == psid).FirstOrDefault();
+            uchina puchin = db.uchinas.Where(z => z.u_id == uid).FirstOrDefault();
 
             puchin.outstanding_amount = number.outstandingamount;
 
@@ -150,14 +150,11 @@ namespace DiamondAccountWeb.Controllers
             db.Entry(puchin).State = EntityState.Modified;
             db.SaveChanges();
 
-            int totalid = number.u_id;
+            double total = Convert.ToDouble(db.uchinapayrecs.Where(z => z.u_id == uid).Select(z => z.amount).DefaultIfEmpty(0).Sum());
 
+            uchina uch = db.uchinas.Where(z => z.u_id == uid).FirstOrDefault();
 
-            double total = Convert.ToDouble(db.uchinapayrecs.Where(z => z.u_id == totalid).Select(z => z.amount).DefaultIfEmpty(0).Sum());
-
-            uchina uch = db.uchinas.Where(z => z.u_id == totalid).FirstOrDefault();
-
-            uch.receive_amount = Convert.ToDouble(total);
+            uch.receive_amount = total;
 
 
             db.Entry(uch).State = EntityState.Modified;
@@ -189,13 +186,13 @@ namespace DiamondAccountWeb.Controllers
             db.SaveChanges();
 
 
-            List<uchinapayrec> mydata1 = db.uchinapayrecs.Where(z => z.u_id == id).ToList();
+            List<uchinapayrec> payrecs = db.uchinapayrecs.Where(z => z.u_id == id).ToList();
 
 
-            foreach (var discus1 in mydata1)
+            foreach (var payrec in payrecs)
             {
 
-                db.Entry(discus1).State = EntityState.Deleted;
+                db.Entry(payrec).State = EntityState.Deleted;
                 db.SaveChanges();
 
             }
