@@ -298,8 +298,8 @@ namespace DiamondAccountWeb.Controllers
             int id = number.delete_data_id;
             int recId = number.record_id;
             paymentreceive_ rec = db.paymentreceive_.Where(z => z.p_s_id == id && z.id == recId).FirstOrDefault();
-            paymentreceive_ p2 = db.paymentreceive_.Where(z => z.id == recId).FirstOrDefault();
-            db.Entry(p2).State = System.Data.Entity.EntityState.Deleted;
+            paymentreceive_ payment = db.paymentreceive_.Where(z => z.id == recId).FirstOrDefault();
+            db.Entry(payment).State = System.Data.Entity.EntityState.Deleted;
             db.SaveChanges();
 
             //Start update the outstanding calculation when detete

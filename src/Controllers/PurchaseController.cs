@@ -141,7 +141,7 @@ namespace DiamondAccountWeb.Controllers
                 }
                 foreach (var record in items)
                 {
-                    subpurchase purchase_data = new subpurchase()
+                    subpurchase subpurchase_data = new subpurchase()
                     {
                         p_id = record.p_id,
                         invoice_no = record.invoice_no,
@@ -156,7 +156,7 @@ namespace DiamondAccountWeb.Controllers
                         sell_lot = record.sell_lot,
                         is_delete = record.is_delete
                     };
-                    db.subpurchases.Add(purchase_data);
+                    db.subpurchases.Add(subpurchase_data);
                     db.SaveChanges();
                 }
 
